@@ -7,7 +7,6 @@ namespace BaseLibrary.CDataContext
     using BaseLibrary.ClassLibrary;
     using BaseLibrary.CDataContext.CAttribute;
     using BaseLibrary.CDataContext.Base;
-    using BaseLibrary.CDataContext.Linq;
     using System.Reflection;
     using System.Linq;
 

@@ -2,7 +2,6 @@ namespace BaseLibrary.CDataContext
 {
     using BaseLibrary.CDataContext.CAttribute;
     using BaseLibrary.CDataContext.Base;
-    using BaseLibrary.CDataContext.Linq;
 
     public class CTable<T> : Table<T>, ITable
         where T : Entity, new()

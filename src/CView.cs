@@ -2,12 +2,10 @@ namespace BaseLibrary.CDataContext
 {
     using BaseLibrary.CDataContext.CAttribute;
     using BaseLibrary.CDataContext.Base;
-    using BaseLibrary.CDataContext.Enum;
     using System;
     using System.Collections;
     using System.Collections.Generic;
     using System.Linq.Expressions;
-    using BaseLibrary.CDataContext.Linq;
 
     public class CView<T> : View<T>, IView where T : Entity, new()
     {
@@ -68,7 +66,7 @@ namespace BaseLibrary.CDataContext
         /// <param name="s_order"></param>
         public void Reader(Action<T> back, string s_where = null, string s_order = null)
         {
-            DataTableattirbute schema = this.DC.GetSchema(typeof(T)) as DataTableattirbute;
+            DataTableViewBaseAttribute schema = this.DC.GetSchema(typeof(T));
 
             if (schema != null)
             {

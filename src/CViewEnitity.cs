@@ -1,5 +1,4 @@
 using BaseLibrary.ClassLibrary;
-using BaseLibrary.CommonData;
 using BaseLibrary.CDataContext.Base;
 using BaseLibrary.CDataContext.CAttribute;
 using System;

@@ -135,7 +135,7 @@ namespace BaseLibrary.CDataContext
                         //如果没有自定义属性也没有Sqlsugar则采用默认属性
                         if (!_isDataColumnAttribute)
                         {
-                            p.DataType = new CAttribute.DataColumnAttirbute().ToDataType(connConfig.DbType, c.PropertyType).ToString();
+                            p.DataType = new CAttribute.DataColumnAttirbute().ToDataType(connConfig.DbType, c.PropertyType);
                         }
                     }
                 };
@@ -832,6 +832,7 @@ namespace BaseLibrary.CDataContext
             }
 
             string tableName = typeof(T).Name;
+            where = string.IsNullOrWhiteSpace(where) ? "" : " where " + where;
             string runSql = "select " + fields + " from " + tableName + where;
 
             return PagerSql<T>(pageIndex, pageSize, runSql, where, order);
@@ -886,7 +887,8 @@ namespace BaseLibrary.CDataContext
         /// <param name="sql">sql脚本</param>
         /// <param name="where">条件</param>
         /// <param name="order">排序</param>
-        public PagerBack<T> PagerSql<T>(int pageIndex = 1, int pageSize = 50, string sql = "", string where = "", string order = "")
+        /// <param name="parm">sql中{n}的参数值</param>
+        public PagerBack<T> PagerSql<T>(int pageIndex = 1, int pageSize = 50, string sql = "", string where = "", string order = "", params object[] parm)
         {
             PagerBack<T> back = new PagerBack<T>();
             if (string.IsNullOrWhiteSpace(order))
@@ -911,7 +913,7 @@ namespace BaseLibrary.CDataContext
                 }
                 #endregion
             }
-            var back1 = PagerSql(pageIndex, pageSize, sql, where, order);
+            var back1 = PagerSql(pageIndex, pageSize, sql, where, order, parm);
 
             foreach (var n in back1.Rows)
             {
@@ -931,7 +933,8 @@ namespace BaseLibrary.CDataContext
         /// <param name="sql">sql脚本</param>
         /// <param name="where">条件</param>
         /// <param name="order">排序名称</param>
-        public PagerBack<Dictionary<string, object>> PagerSql(int pageIndex = 1, int pageSize = 50, string sql = "", string where = "", string order = "")
+        /// <param name="parm">sql中{n}的参数值</param>
+        public PagerBack<Dictionary<string, object>> PagerSql(int pageIndex = 1, int pageSize = 50, string sql = "", string where = "", string order = "", params object[] parm)
         {
 
             PagerBack<Dictionary<string, object>> back = new PagerBack<Dictionary<string, object>>();
@@ -949,23 +952,25 @@ namespace BaseLibrary.CDataContext
             switch (_connConfig.DbType)
             {
                 case DbType.SqlServer:
-                    back.Rows = GetList(string.Format("select * from (select *,row_number() over(order by {0}) as rownumber from ({1} ) as t) as t1 where rownumber BETWEEN {2} and {3}", order, sql, (pageIndex - 1) * pageSize + 1, pageIndex * pageSize)).ToList();
+                    back.Rows = GetList(string.Format("select * from (select *,row_number() over(order by {0}) as rownumber from ({1} ) as t) as t1 where rownumber BETWEEN {2} and {3}", order, sql, (pageIndex - 1) * pageSize + 1, pageIndex * pageSize), parm).ToList();
                     break;
 
                 case DbType.Oracle:
-                    back.Rows = GetList(string.Format("select * from (select t1.*,rownum rn from ( {0}) t1 where rownum<={1}) where rn>={2}", sql, pageIndex * pageSize, (pageIndex - 1) * pageSize + 1)).ToList();
+                    back.Rows = GetList(string.Format("select * from (select t1.*,rownum rn from ( {0}) t1 where rownum<={1}) where rn>={2}", sql, pageIndex * pageSize, (pageIndex - 1) * pageSize + 1), parm).ToList();
 
                     break;
 
                 case DbType.MySql:
-                    back.Rows = GetList("select * from {0} limit {1},{2}", sql, (pageIndex - 1) * pageSize + 1, pageSize).ToList();
+                case DbType.Sqlite:
+                case DbType.PostgreSQL:
+                    back.Rows = GetList(string.Format("select * from ({0}) t order by {1} limit {{{2}}} offset {{{3}}}", sql, order, parm.Length, parm.Length + 1), parm.Concat(new object[] { pageSize, (pageIndex - 1) * pageSize }).ToArray()).ToList();
                     break;
             }
 
 
             back.PageIndex = pageIndex;
             back.PageSize = pageSize;
-            back.TotalCount = GetList<int>(string.Format("select count(*) from ({0})  t", sql)).ToList().FirstOrDefault();
+            back.TotalCount = GetList<int>(string.Format("select count(*) from ({0})  t", sql), parm).ToList().FirstOrDefault();
             return back;
         }
         #endregion
@@ -1227,7 +1232,7 @@ namespace BaseLibrary.CDataContext
             }
             catch (Exception e)
             {
-                WriteLog(sql, e.Message, MsgType.异常, true);
+                WriteLog(sql, e.Message, MsgType.异常, true, true);
 
             }
             return -1;
@@ -1309,12 +1314,12 @@ namespace BaseLibrary.CDataContext
             EEntityStatus status = entity.GetStatu();
 
             //以下判断强制执行源数据检测
-            if (status == EEntityStatus.Unchanged || status == EEntityStatus.Changed ||
+            if (status == EEntityStatus.None || status == EEntityStatus.Changed ||
                 status == EEntityStatus.ChangedAllColumn)
             {
 
                 entity.SetStatu();
-                if (entity.GetStatu() == EEntityStatus.Unchanged)
+                if (entity.GetStatu() == EEntityStatus.None)
                 {
                     entity.SetChanged();
                     return;
@@ -1590,7 +1595,7 @@ namespace BaseLibrary.CDataContext
 
         }
 
-        internal void WriteLog(string msg, MsgType msgType, bool isWriteLog, bool canIgnore = false)
+        internal void WriteLog(string msg, MsgType msgType, bool isWriteLog = true, bool canIgnore = false)
         {
             if (msg.IndexOf("正在中止线程") >= 0)
             {
@@ -1618,6 +1623,11 @@ namespace BaseLibrary.CDataContext
         {
             WriteLog(ex.Message, MsgType.异常, true, canIgnore);
 
+        }
+        /// <summary>isEx: 记录错误(不抛出); 否则为调试信息, isShowTime或IsDebug时记录</summary>
+        internal void WriteLog(string sql, string msg = null, bool isEx = false, bool isShowTime = false)
+        {
+            WriteLog(sql + msg, isEx ? MsgType.Error : MsgType.调试信息, isEx || isShowTime || IsDebug);
         }
 
         /// <summary>

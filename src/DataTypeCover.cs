@@ -15,7 +15,7 @@ namespace BaseLibrary.CDataContext
     /// Converts between DbType, provider type enums and CLR types. Most conversions set a value on
     /// a throwaway provider parameter and read back the type the provider itself assigns.
     /// </summary>
-    public class DataTypeCover
+    public static class DataTypeCover
     {
         /// <summary>
         /// SQLite类型转换为DbType
@@ -48,7 +48,7 @@ namespace BaseLibrary.CDataContext
         /// </summary>
         /// <param name="dbType"></param>
         /// <returns></returns>
-        public static SqlDbType ToSqlDBType(DbType dbType)
+        public static SqlDbType ToSqlDBType(this DbType dbType)
         {
             //切换为sqlserver兼容模式时，转换为ushort类型为Int
             if (dbType == DbType.UInt16)
@@ -69,7 +69,7 @@ namespace BaseLibrary.CDataContext
         /// </summary>
         /// <param name="dbType"></param>
         /// <returns></returns>
-        public static OracleDbType ToOracleType(DbType dbType)
+        public static OracleDbType ToOracleType(this DbType dbType)
         {
             var oracleType = new OracleParameter();
             switch (dbType)
@@ -98,7 +98,7 @@ namespace BaseLibrary.CDataContext
         /// </summary>
         /// <param name="dbType"></param>
         /// <returns></returns>
-        public static MySqlDbType ToMySqlType(DbType dbType)
+        public static MySqlDbType ToMySqlType(this DbType dbType)
         {
             // The result is whatever MySqlConnector assigns for the DbType.
             var oracleType = new MySqlParameter();
@@ -111,7 +111,7 @@ namespace BaseLibrary.CDataContext
         /// </summary>
         /// <param name="dbType"></param>
         /// <returns></returns>
-        internal static SqliteType ToSQLiteType(DbType dbType)
+        internal static SqliteType ToSQLiteType(this DbType dbType)
         {
             // SQLite storage classes: text for strings and all date and time kinds, blob for
             // binary, Guid, Object and Xml, integer for booleans and whole numbers. Any DbType not
@@ -218,7 +218,7 @@ namespace BaseLibrary.CDataContext
         /// </summary>
         /// <param name="type"></param>
         /// <returns></returns>
-        public static DbType ToDBType(Type type)
+        public static DbType ToDBType(this Type type)
         {
             // Nullable types are unwrapped first, so int? maps the same way as int.
             if (type.IsGenericType &&

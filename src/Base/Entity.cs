@@ -8,7 +8,6 @@ using BaseLibrary.ClassLibrary;
 using BaseLibrary.CDataContext.ConnectionSetting;
 using SqlSugar;
 using System.Linq.Expressions;
-using SqlSugar.Extensions;
 using System.ComponentModel;
 using System.IO;
 using Newtonsoft.Json;
@@ -210,7 +209,7 @@ namespace BaseLibrary.CDataContext.Base
         }
         #region Reload
         /// <summary>
-        /// Only checks that a primary key exists and throws if none is found; no values are loaded.
+        /// Loads the row with this entity's primary key value again; throws if no key is declared.
         /// </summary>
         public void ReLoad()
         {
@@ -222,6 +221,18 @@ namespace BaseLibrary.CDataContext.Base
                 if (_ColumnAttribute == null)
                 {
                     throw new Exception(_atts.Att_Name + "无主键,暂时不支持Reload");
+                }
+                foreach (var row in DC.GetList($"select * from {_atts.Att_Name} where {_ColumnAttribute.Att_DataSourceColumnName}={{0}}", GetValue(_ColumnAttribute.Att_Column)).Take(1))
+                {
+                    foreach (ColumnAttribute column in _atts.ListColumns)
+                    {
+                        var cell = row.FirstOrDefault(c => c.Key.ToLower() == column.Att_DataSourceColumnName.ToLower());
+                        if (cell.Key != null)
+                        {
+                            SetValue(column.Att_Column, cell.Value);
+                        }
+                    }
+                    (this as CEntity)?.SetChanged();
                 }
             }
         }

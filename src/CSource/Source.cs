@@ -7,7 +7,7 @@ using System.Runtime.CompilerServices;
 
 namespace BaseLibrary.CDataContext.CSource
 {
-    public partial class Source : ISource
+    public partial class Source
     {
         public DataContext DC { get; set; }
 

@@ -266,11 +266,11 @@ namespace BaseLibrary.CDataContext.CSource
                         catch (Exception ex) { DC.WriteLog(ex.Message, EAFLog.MsgType.error, true); }
                     }
                 }
-                foreach (DataColumnAttirbute df in scheme.ListColumns.Where(c => (c as DataColumnAttirbute).Att_DefaultValue_BySqlServer != null && c.Att_IsInDataBase))
+                foreach (DataColumnAttirbute df in scheme.ListColumns.Where(c => (c as DataColumnAttirbute).Att_DefaultValue_ByMySql != null && c.Att_IsInDataBase))
                 {
-                    if (columns.Count(c => c.ColumnName == df.Att_Column && c.DefaultValue == df.Att_DefaultValue_BySqlServer) == 0)
+                    if (columns.Count(c => c.ColumnName == df.Att_Column && c.DefaultValue == df.Att_DefaultValue_ByMySql) == 0)
                     {
-                        try { DC.RunSql(string.Format("ALTER TABLE {0} ADD CONSTRAINT {1} DEFAULT {2} FOR {3}", scheme.Att_Name, df.Att_DFName, df.Att_DefaultValue_BySqlServer, df.Att_DataSourceColumnName)); }
+                        try { DC.RunSql(string.Format("ALTER TABLE {0} ALTER {3} SET DEFAULT {2}", scheme.Att_Name, df.Att_DFName, df.Att_DefaultValue_ByMySql, df.Att_DataSourceColumnName)); }
                         catch (Exception ex) { DC.WriteLog(ex.Message, EAFLog.MsgType.error, true); }
                     }
                 }
@@ -324,8 +324,28 @@ namespace BaseLibrary.CDataContext.CSource
             return _sql;
         }
 
+        /// <summary>
+        /// Creates each procedure from Module_SqlMySql; a stored one whose body differs is dropped
+        /// and created again.
+        /// </summary>
         public void CheckModule(SqlModuleAttribute[] modules)
         {
+            foreach (var module in modules)
+            {
+                string body = DC.GetList<string>("select ROUTINE_DEFINITION from information_schema.ROUTINES where ROUTINE_SCHEMA=database() and ROUTINE_NAME={0}", module.Att_Name).FirstOrDefault();
+                List<string> param = new List<string>();
+                foreach (var module_param in module.List_Param)
+                {
+                    string direction = module_param.Att_Direction == ParameterDirection.Output ? "OUT " : module_param.Att_Direction == ParameterDirection.InputOutput ? "INOUT " : "IN ";
+                    param.Add(direction + GetColumnNameAndType(new DataColumnAttirbute() { Att_Column = module_param.Att_Name, Att_DataSourceColumnName = module_param.Att_Name, Att_DataLength = module_param.Att_DataLength, Att_DataType = module_param.Att_DataType, Att_DataType_MySql = module_param.Att_DataType_MySql }));
+                }
+                if (body == null || body.Trim() != $"{module.Module_SqlMySql}".Trim())
+                {
+                    if (body != null)
+                        DC.RunSql(string.Format("DROP PROCEDURE {0}", module.Att_Name));
+                    DC.RunSql(string.Format("CREATE PROCEDURE {0}({1}) {2}", module.Att_Name, string.Join(" , ", param.ToArray()), module.Module_SqlMySql));
+                }
+            }
         }
 
         /// <summary>
@@ -346,7 +366,7 @@ namespace BaseLibrary.CDataContext.CSource
 
         public CSYS_TRIGGER[] GetTrigger()
         {
-            return new CSYS_TRIGGER[0];
+            return DC.GetList<CSYS_TRIGGER>("select TRIGGER_NAME as TriggerName, EVENT_OBJECT_TABLE as TableName, ACTION_STATEMENT as `Sql` from information_schema.TRIGGERS where TRIGGER_SCHEMA=database()").ToArray();
         }
 
         public void Insert<T>(T _entity, IDbCommand command)

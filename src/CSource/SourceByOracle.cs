@@ -85,7 +85,7 @@ namespace BaseLibrary.CDataContext.CSource
         }
         public string GetPrimaryKeySql(DataTableattirbute table)
         {
-            foreach (var pk in table.ListColumns.Where(c => (c as DataColumnAttirbute).IsPrimaryKey))
+            foreach (DataColumnAttirbute pk in table.ListColumns.Where(c => (c as DataColumnAttirbute).IsPrimaryKey))
                 return $"CONSTRAINT {pk.Att_PrimaryKeyName} Primary key clustered({pk.Att_DataSourceColumnName} asc) WITH (PAD_INDEX  = OFF, STATISTICS_NORECOMPUTE  = OFF, IGNORE_DUP_KEY = OFF, ALLOW_ROW_LOCKS  = ON, ALLOW_PAGE_LOCKS  = ON) ON [PRIMARY]";
             return "";
         }

@@ -6,7 +6,6 @@ using System.Linq;
 using Microsoft.Data.Sqlite;
 using System.Data.Common;
 using BaseLibrary.CDataContext.CAttribute;
-using BaseLibrary.ClassLibraryCore;
 using BaseLibrary.ClassLibrary.EAFLog;
 using BaseLibrary.ClassLibrary;
 
@@ -16,7 +15,10 @@ namespace BaseLibrary.CDataContext.CSource
     public partial class SourceBySQLite : CSource.ISource
     {
         public DataContext DC { get; set; }
-        public CSYS_TRIGGER[] GetTrigger() { return new CSYS_TRIGGER[0]; }
+        public CSYS_TRIGGER[] GetTrigger()
+        {
+            return DC.GetList<CSYS_TRIGGER>("select name as TriggerName, tbl_name as TableName, sql as Sql from sqlite_master where type='trigger' order by name").ToArray();
+        }
         public string GetColumnSql(DataColumnAttirbute column, bool isAdd = true, bool IncludeNullTag = true)
         {
             var sql = $"\"{column.Att_DataSourceColumnName}\" ";
@@ -32,6 +34,10 @@ namespace BaseLibrary.CDataContext.CSource
             if (IncludeNullTag && !column.Att_AlowNULL)
             {
                 sql += " NOT NULL";
+            }
+            if (!string.IsNullOrWhiteSpace(column.Att_DefaultValue_BySQLite))
+            {
+                sql += $" DEFAULT {column.Att_DefaultValue_BySQLite}";
             }
             return sql;
         }
@@ -108,7 +114,8 @@ namespace BaseLibrary.CDataContext.CSource
                             continue;
                         }
                         if ((string.Format("{0}", old_fined["type"]).Trim().ToUpper() != GetColumnTypeSql((column as DataColumnAttirbute)).Trim().ToUpper())
-                            || ((column as DataColumnAttirbute).Att_AlowNULL == (DataConver.ToSByte(old_fined["notnull"]) == 1)))
+                            || ((column as DataColumnAttirbute).Att_AlowNULL == (DataConver.ToSByte(old_fined["notnull"]) == 1))
+                            || string.Format("{0}", old_fined["dflt_value"]) != ((column as DataColumnAttirbute).Att_DefaultValue_BySQLite ?? ""))
                         {
                             //修改字段
                             isChanged = true;
@@ -213,7 +220,7 @@ namespace BaseLibrary.CDataContext.CSource
             foreach (var v in views.Where(c => !string.IsNullOrWhiteSpace(c.Select_sqlSqlite)))
             {
                 string sql_view_old = DC.GetList<string>("select sql from sqlite_master where type='view' and name={0} order by name", v.Att_Name).FirstOrDefault();
-                string sql_view_new = $"Create View {v.Att_Name} as {v.Select_sql}";
+                string sql_view_new = $"Create View {v.Att_Name} as {v.Select_sqlSqlite}";
                 try
                 {
                     if (string.IsNullOrWhiteSpace(sql_view_old))
@@ -239,7 +246,22 @@ namespace BaseLibrary.CDataContext.CSource
         {
 
         }
-        public CSYS_TableColumn[] GetColumns(string tableName, string schemaName) { return new CSYS_TableColumn[0]; }
+        /// <summary>
+        /// 读取pragma table_info: 类型名与长度、小数位分开, 主键名为PK_表名, 索引为CREATE INDEX建的索引
+        /// </summary>
+        public CSYS_TableColumn[] GetColumns(string tableName, string schemaName)
+        {
+            return DC.GetList<CSYS_TableColumn>(@"select {0} as TableName, p.name as ColumnName,
+case when instr(p.type,'(')>0 then substr(p.type,1,instr(p.type,'(')-1) else p.type end as ColumnDataType,
+case when instr(p.type,'(')>0 then cast(substr(p.type,instr(p.type,'(')+1) as integer) else 0 end as ColumnDataLength,
+case when instr(p.type,',')>0 then cast(substr(p.type,instr(p.type,',')+1) as integer) else 0 end as DecimalDigit,
+p.""notnull""=0 as IsNullAble,
+case when p.pk>0 and (select sql from sqlite_master where type='table' and name={0}) like '%AUTOINCREMENT%' then 1 else 0 end as IsIndentity,
+case when p.pk>0 then 'PK_'||{0} end as PrimaryKeyName,
+(select il.name from pragma_index_list({0}) il, pragma_index_info(il.name) ii where ii.name=p.name and il.origin='c' limit 1) as Indexes_Name,
+p.dflt_value as DefaultValue
+from pragma_table_info({0}) p order by p.cid", tableName).ToArray();
+        }
         public CSYS_Table[] GetTables()
         {
             return DC.GetList<CSYS_Table>("select name as tableName from sqlite_master where type='table' order by name").ToArray();
@@ -471,7 +493,7 @@ namespace BaseLibrary.CDataContext.CSource
 
         public System.Data.DbType GetDBType(string DBTypeInDB)
         {
-            return BaseLibrary.ClassLibrary.DataTypeCover.ToDbType(BaseLibrary.ClassLibrary.EnumEx.GetValues<Microsoft.Data.Sqlite.SqliteType>().FirstOrDefault(c => c.ToString().ToLower() == DBTypeInDB.ToLower()));
+            return DataTypeCover.ToDbType(BaseLibrary.ClassLibrary.EnumEx.GetValues<Microsoft.Data.Sqlite.SqliteType>().FirstOrDefault(c => c.ToString().ToLower() == DBTypeInDB.ToLower()));
         }
     }
 }

@@ -1148,5 +1148,10 @@ DC.RunSql($@"sp_updateextendedproperty @name = N'MS_Description', @value = {{0}}
         {
             return DC.GetList<string>("select name from SYS.views").ToArray();
         }
+
+        public string GetColumnTypeSql(DataColumnAttirbute column)
+        {
+            throw new NotSupportedException();
+        }
     }
 }
