@@ -1399,7 +1399,7 @@ namespace BaseLibrary.CDataContext
                 }
                 using (IDbCommand cmd = conn.Conn.Ado.Connection.CreateCommand())
                 {
-                    Save(entity, cmd);
+                    Delete(entity, cmd);
                 }
             }
         }
@@ -1506,7 +1506,7 @@ namespace BaseLibrary.CDataContext
                 }
 
                 int dbVersion = GetDBVersion(beforeCheckAllSchema);
-                foreach (var kv in List_Update_Sql.Where(c => c.Value.BeforeCheckAllSchema == beforeCheckAllSchema).ToArray())
+                foreach (var kv in List_Update_Sql.Where(c => c.Value.BeforeCheckAllSchema == beforeCheckAllSchema).OrderBy(c => c.Key).ToArray())
                 {
 
                     if (dbVersion < kv.Key)

@@ -309,8 +309,8 @@ namespace BaseLibrary.CDataContext.Base
 
         public void Truncate()
         {
-            // The table name is inserted without quoting.
-            this.DC.RunSql(string.Format("truncate table {0}", GetSchema().Att_Name));
+            // Each engine empties the table its own way (SQLite has no TRUNCATE).
+            this.DC.ISource.Clear<T>(null);
         }
         //按查询删除
         public int Delete()

@@ -106,7 +106,7 @@ public class SourceByPostgreSql : ISource
                     //添加字段, 非空字段先用实体的初始值填充
                     DC.RunSql($"alter table {table.Att_Name} add column {GetColumnSql(column, true, false)}");
                 }
-                else if (old.ColumnDataType.ToLower() != column.Att_DataType_PostgreSQL.ToString().ToLower() ||
+                else if (old.ColumnDataType.ToLower() != TypeOf(column).ToString().ToLower() ||
                     (column.Att_DataLength > 0 && old.ColumnDataLength > 0 && old.ColumnDataLength != column.Att_DataLength))
                 {
                     //修改字段类型
@@ -320,9 +320,8 @@ from information_schema.columns c where c.table_name=lower({0}) and c.table_sche
         };
         if (value == null)
         {
-            // In this overload DBNull is set on ConvertedValue while Value stays null. The index
-            // overload sets Value instead.
-            parameter.ConvertedValue = DBNull.Value;
+            // Npgsql sends a database null only for DBNull in Value; a null Value is refused.
+            parameter.Value = DBNull.Value;
         }
         else if (parameter.DbType == DbType.Date || parameter.DbType == DbType.DateTime || parameter.DbType == DbType.DateTime2)
         {
@@ -468,9 +467,18 @@ from information_schema.columns c where c.table_name=lower({0}) and c.table_sche
 
     #region 各库定制方法
 
-    public string GetColumnTypeSql(DataColumnAttirbute column)
+    /// <summary>
+    /// The column's type; a text column with a length is a varchar of that length.
+    /// </summary>
+    private static NpgsqlDbType TypeOf(DataColumnAttirbute column)
     {
         NpgsqlDbType type = column.Att_DataType_PostgreSQL;
+        return type == NpgsqlDbType.Text && column.Att_DataLength > 0 && column.Att_DataLength < int.MaxValue ? NpgsqlDbType.Varchar : type;
+    }
+
+    public string GetColumnTypeSql(DataColumnAttirbute column)
+    {
+        NpgsqlDbType type = TypeOf(column);
         string sql = type == NpgsqlDbType.Double ? "double precision" : type.ToString();
         switch (type)
         {
