@@ -31,7 +31,7 @@ namespace BaseLibrary.CDataContext
             for (int i = 0; i < props.Count; i++)
             {
                 PropertyDescriptor prop = props[i];
-                table.Columns.Add(prop.Name, prop.PropertyType);
+                table.Columns.Add(prop.Name, Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType);
             }
             // One array is reused for every row. This works because Rows.Add copies the values
             // into the new row.
@@ -61,7 +61,7 @@ namespace BaseLibrary.CDataContext
                 System.Reflection.PropertyInfo[] propertys = list[0].GetType().GetProperties();
                 foreach (System.Reflection.PropertyInfo pi in propertys)
                 {
-                    result.Columns.Add(pi.Name, pi.PropertyType);
+                    result.Columns.Add(pi.Name, Nullable.GetUnderlyingType(pi.PropertyType) ?? pi.PropertyType);
                 }
 
                 for (int i = 0; i < list.Count; i++)
@@ -101,12 +101,12 @@ namespace BaseLibrary.CDataContext
                 {
                     if (propertyNameList.Count == 0)
                     {
-                        result.Columns.Add(pi.Name, pi.PropertyType);
+                        result.Columns.Add(pi.Name, Nullable.GetUnderlyingType(pi.PropertyType) ?? pi.PropertyType);
                     }
                     else
                     {
                         if (propertyNameList.Contains(pi.Name))
-                            result.Columns.Add(pi.Name, pi.PropertyType);
+                            result.Columns.Add(pi.Name, Nullable.GetUnderlyingType(pi.PropertyType) ?? pi.PropertyType);
                     }
                 }
 

@@ -272,5 +272,13 @@ namespace BaseLibrary.CDataContext.Tests
             Assert.Contains("IsPrimaryKey=true", person);
             Assert.Contains(" Age { get; set; }", person, StringComparison.OrdinalIgnoreCase);
         }
+
+        [Fact]
+        public void ViewIsCreatedAgainWhenItsSqlChanges()
+        {
+            AddPeople();
+            DC.CheckView(new Minor());
+            Assert.Equal(new[] { "Bob" }, DC.GetList<string>("select Name from Adult"));
+        }
     }
 }

@@ -47,6 +47,16 @@ namespace BaseLibrary.CDataContext.Tests
         public override string Select_Sql() => "select Id, Name from Person where Age >= 18";
     }
 
+    /// <summary>Takes the view name Adult with other SQL.</summary>
+    [DataViewAttribute(Att_Name = "Adult")]
+    public class Minor : CViewEnitity
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+
+        public override string Select_Sql() => "select Id, Name from Person where Age < 18";
+    }
+
     /// <summary>Seeded by OnCreated; Stock has a default.</summary>
     public class Gadget : CEntity
     {

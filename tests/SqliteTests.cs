@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using BaseLibrary.CDataContext.CAttribute;
 using SqlSugar;
 using Xunit;
 
@@ -17,5 +20,206 @@ namespace BaseLibrary.CDataContext.Tests
         protected override string[] TriggerSql => new[] { "create trigger trg_person after insert on Person begin update Person set Age = Age where Id = new.Id; end" };
         protected override string OldGadgetSql => "create table Gadget(Id integer primary key autoincrement, Label Text(30), Weight Text)";
         protected override string IntegerType => "Integer";
+
+        [Fact]
+        public void Job03_SchemaComesFromPropertiesAttributesAndViews()
+        {
+            var schema = (DataTableattirbute)new Person().GetSchema();
+            Assert.Equal("Person", schema.Att_Name);
+            var id = (DataColumnAttirbute)schema.ListColumns.Single(c => c.Att_Column == "Id");
+            Assert.True(id.IsPrimaryKey && id.IsIdentity && !id.Att_AlowNULL && id.Att_PrimaryKeyName == "PK_Person");
+            var name = (DataColumnAttirbute)schema.ListColumns.Single(c => c.Att_Column == "Name");
+            Assert.True(name.Att_AlowNULL && name.Att_DataLength == 50 && name.Att_ISIndexes && name.Att_IndexesName.StartsWith("IX_Person_"));
+            Assert.False(((DataColumnAttirbute)schema.ListColumns.Single(c => c.Att_Column == "Age")).Att_AlowNULL);
+            Assert.True(((DataColumnAttirbute)schema.ListColumns.Single(c => c.Att_Column == "Rank")).Att_AlowNULL);
+            Assert.Equal("people", new Renamed().GetSchema().Att_Name);
+
+            AddPeople();
+            var youngest = new Youngest();
+            DC.CheckView(youngest);
+            var view = (DataViewAttribute)youngest.GetSchema();
+            Assert.Equal(new[] { "select Name from Person", "select Name from Person where Age < 18" }, new[] { view.Select_sqlMySql, view.Select_sqlSqlite });
+            Assert.Equal(new[] { "Bob" }, DC.GetList<string>("select Name from Youngest"));
+
+            DC.Local_Set_Path = Path.Combine(Path.GetTempPath(), "backend-local-" + Guid.NewGuid().ToString("N"));
+            Config.ReWrite = true;
+            try
+            {
+                DC.CheckTable(new Gadget());
+            }
+            finally
+            {
+                Config.ReWrite = false;
+            }
+            Assert.Contains("\"TableNameInDB\":\"Gadget\"", File.ReadAllText(Path.Combine(DC.Local_Set_Path, "Gadget.local")));
+        }
+
+        [Fact]
+        public void EntityStatusFollowsChangesAndOnlyChangedColumnsAreWritten()
+        {
+            var ann = new Person { Name = "Ann", Age = 31 };
+            Assert.Equal(EEntityStatus.Insert, ann.GetStatu());
+            DC.Save(ann);
+            Assert.Equal(EEntityStatus.None, ann.GetStatu());
+            ann.Age = 32;
+            Assert.True(ann.IsChange());
+            ann.ResetValue();
+            Assert.Equal(31, ann.Age);
+            Assert.False(ann.IsChange());
+
+            DC.RunSql("update Person set Name = 'Raw' where Id = {0}", ann.Id);
+            ann.Age = 40;
+            DC.Save(ann);
+            Assert.Equal("Raw40", DC.Person.ToList().Select(c => c.Name + c.Age).Single());
+
+            ann.SetStatu(EEntityStatus.Delete);
+            DC.Save(ann);
+            Assert.Equal(EEntityStatus.Deleted, ann.GetStatu());
+            Assert.Equal(0, DC.Person.Count());
+        }
+
+        [Fact]
+        public void SavingAListIsOneTransaction()
+        {
+            DC.Save(new List<CEntity> { new Person { Name = "Ann", Age = 31 }, new Gadget { Label = "no table" } });
+            Assert.Equal(0, DC.Person.Count());
+            DC.Save(new List<Person> { new Person { Name = "Ann", Age = 31 }, new Person { Name = "Bob", Age = 12 } });
+            Assert.Equal(2, DC.Person.Count());
+            DC.Delete(DC.Person.ToList());
+            Assert.Equal(0, DC.Person.Count());
+        }
+
+        [Fact]
+        public void EntitiesCopyCloneConvertAndReload()
+        {
+            Person ann = AddPeople()[0];
+            var clone = (Person)ann.Clone();
+            Assert.Equal(new object[] { 0, "Ann", 31 }, new object[] { clone.Id, clone.Name, clone.Age });
+            var copy = new Person();
+            ann.CopyTo(copy, true);
+            Assert.Equal(ann.Id, copy.Id);
+            var from = new Person();
+            from.CopyFrom(ann);
+            Assert.Equal(new object[] { 0, "Ann" }, new object[] { from.Id, from.Name });
+            ann.SetValue("Age", "45");
+            ann.SetValue("Rank", "7");
+            Assert.Equal(new object[] { 45, 7 }, new object[] { ann.Age, ann.Rank });
+
+            DC.RunSql("update Person set Age = 50, Name = 'Anne' where Id = {0}", ann.Id);
+            ann.ReLoad();
+            Assert.Equal(new object[] { "Anne", 50, false }, new object[] { ann.Name, ann.Age, ann.IsChange() });
+            var adult = DC.Adult.GetData().First();
+            Assert.Throws<Exception>(() => adult.ReLoad());
+        }
+
+        [Fact]
+        public void VersionStepsFollowTheirProviderAndRunBeforeTheCheck()
+        {
+            DC.List_Update_Sql.Add(1, new VersionSql("create table Early(Id integer)", true));
+            DC.List_Update_Sql.Add(2, new VersionSql("this is not sql") { Provider = new[] { DbType.MySql } });
+            DC.List_Update_Sql.Add(3, new VersionSql("insert into Early(Id) values(3)") { Provider = new[] { DbType.Sqlite } });
+            DC.CheckAllSchema();
+            Assert.Equal(new[] { 1, 3 }, new[] { DC.GetDBVersion(true), DC.GetDBVersion() });
+            Assert.Equal(3, DC.GetList<int>("select Id from Early").Single());
+        }
+
+        [Fact]
+        public void FailingVersionStepStopsUnlessItMayBeIgnored()
+        {
+            DC.List_Update_Sql.Add(1, new VersionSql("this is not sql", _CanIgnore: true));
+            Assert.True(DC.UpdateData());
+            Assert.Equal(1, DC.GetDBVersion());
+            DC.List_Update_Sql.Add(2, new VersionSql("neither is this"));
+            Assert.False(DC.UpdateData());
+            Assert.Equal(1, DC.GetDBVersion());
+            Assert.Contains("neither is this", Logged);
+        }
+
+        [Fact]
+        public void QueryConditionsJoinAndCompareNulls()
+        {
+            AddPeople();
+            int min = 30;
+            Func<Queryable<Person>, string[]> names = q => q.OrderBy(c => c.Name).ToList().Select(c => c.Name).ToArray();
+            Assert.Equal(new[] { "Bob" }, names(DC.Person.Where(c => c.Rank == null)));
+            Assert.Equal(new[] { "Ann", "Cid", "Dora" }, names(DC.Person.Where(c => c.Rank != null)));
+            Assert.Equal(new[] { "Ann", "Cid" }, names(DC.Person.Where(c => c.Active)));
+            Assert.Equal(new[] { "Bob", "Dora" }, names(DC.Person.Where(c => !c.Active)));
+            Assert.Equal(new[] { "Dora" }, names(DC.Person.Where(c => c.Name == "Bob").Where(c => c.Name == "Dora", AndOr.Or).Where(c => c.Age > 20)));
+            Assert.Equal(new[] { "Ann", "Dora" }, names(DC.Person.Where(c => c.Age > 20 && (c.Name == "Ann" || c.Name == "Dora"))));
+            Assert.Equal(new[] { "Ann", "Dora" }, names(DC.Person.Where(c => min < c.Age)));
+            Assert.Equal(new[] { "Dora" }, names(DC.Person.LikeFromLeft(c => c.Name, "D")));
+            Assert.Equal(new[] { "Bob" }, names(DC.Person.LikeFromRight(c => c.Name, "b")));
+            Assert.Equal(new[] { "Ann", "Cid" }, names(DC.Person.Where("Age < 30").Or("Name = 'Ann'").Where(c => c.Age > 20)));
+        }
+
+        [Fact]
+        public void PagesPastTheEndAreEmptyAndPagingNeedsAnOrder()
+        {
+            AddPeople();
+            var page = DC.Person.GetQuery().OrderBy(c => c.Id).Pager(5, 2);
+            Assert.Equal(new object[] { 4, 0 }, new object[] { page.TotalCount, page.Rows.Count });
+            Assert.Equal("Ann", DC.Pager<Person>(1, 1).Rows.Single().Name);
+            Assert.Throws<Exception>(() => DC.PagerSql(1, 2, "select * from Person"));
+        }
+
+        [Fact]
+        public void Job11_TableCachesRowsAndRefreshes()
+        {
+            AddPeople();
+            var table = DC.Person;
+            Assert.Equal(4, table.ToTable().Count);
+            DC.RunSql("insert into Person(Name, Age, Active) values('Eve', 50, 0)");
+            Assert.Equal(4, table.ToTable().Count);
+
+            Person dora = table[3];
+            Assert.Null(table[9]);
+            table.RemoveAt(0);
+            Assert.True(table.Remove(table[0]));
+            table.Insert(0, dora);
+            table.Add(table.CreateEntity());
+            table.AddRange(new[] { new Person { Name = "Fay" } });
+            table[table.Length] = new Person { Name = "Gus" };
+            Assert.Contains(dora, table);
+            Assert.Equal(0, table.IndexOf(dora));
+            Assert.Equal(new[] { "Dora", "Cid", "Dora", null, "Fay", "Gus" }, table.Select(c => c.Name));
+
+            table.Clear();
+            table.ContinueTimeOut = 1;
+            Assert.Equal(5, table.ToTable().Count);
+            DC.RunSql("insert into Person(Name, Age, Active) values('Fay', 20, 0)");
+            for (int i = 0; i < 50 && table.Length < 6; i++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.Equal(6, table.Length);
+        }
+
+        [Fact]
+        public void Job15_BackupAndRevert()
+        {
+            AddPeople();
+            string backup = Settings.NewSqliteFile();
+            Assert.True(DC.Backup(backup));
+            DC.RunSql("delete from Person");
+            Assert.True(DC.Revert(backup));
+            Assert.Equal(4, DC.Person.Count());
+            Assert.False(DC.Backup("/no/such/folder/backup.db"));
+        }
+    }
+
+    [DataTableattirbute(Att_Name = "people")]
+    public class Renamed : CEntity
+    {
+        public int Id { get; set; }
+    }
+
+    public class Youngest : CViewEnitity
+    {
+        public string Name { get; set; }
+
+        public override string Select_Sql() => "select Name from Person";
+
+        public override string Select_SqlSqlite() => "select Name from Person where Age < 18";
     }
 }

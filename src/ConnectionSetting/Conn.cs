@@ -251,6 +251,10 @@ namespace BaseLibrary.CDataContext.ConnectionSetting
                     {
                         _ss = _ss.Replace(" =", "=");
                     }
+                    while (_ss.Contains("= "))
+                    {
+                        _ss = _ss.Replace("= ", "=");
+                    }
                     while (_ss.Contains("( "))
                     {
                         _ss = _ss.Replace("( ", "(");
