@@ -55,7 +55,7 @@ namespace BaseLibrary.CDataContext.Tests
         {
             var people = new[]
             {
-                new Person { Name = "Ann", Age = 31, Active = true, Rank = 1 },
+                new Person { Name = "Ann", Age = 31, Active = true, Rank = 1, Born = new DateTime(1990, 5, 6, 7, 8, 9) },
                 new Person { Name = "Bob", Age = 12 },
                 new Person { Name = "Cid", Age = 25, Active = true, Rank = 3 },
                 new Person { Name = "Dora", Age = 70, Rank = 2 }
@@ -156,6 +156,7 @@ namespace BaseLibrary.CDataContext.Tests
             DC.Delete(people[2]);
             DC.Person.AddAndSave(new Person { Name = "Eve", Age = 50 });
             Assert.Equal(new[] { "Ann31", "Bob13", "Dora70", "Eve50" }, DC.Person.OrderBy(c => c.Id).ToList().Select(c => c.Name + c.Age));
+            Assert.Equal(new DateTime(1990, 5, 6, 7, 8, 9), DC.Person.FirstOrDefault(c => c.Name == "Ann").Born);
         }
 
         [Fact]

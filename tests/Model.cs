@@ -37,6 +37,8 @@ namespace BaseLibrary.CDataContext.Tests
         public bool Active { get; set; }
 
         public int? Rank { get; set; }
+
+        public DateTime? Born { get; set; }
     }
 
     public class Adult : CViewEnitity

@@ -313,7 +313,7 @@ from information_schema.columns c where c.table_name=lower({0}) and c.table_sche
         {
             value = "";
         }
-        NpgsqlParameter parameter = new NpgsqlParameter(parameterName, column.Att_DataType_PostgreSQL)
+        NpgsqlParameter parameter = new NpgsqlParameter(parameterName, TypeOf(column))
         {
             Value = value,
             IsNullable = column.Att_AlowNULL
@@ -468,11 +468,16 @@ from information_schema.columns c where c.table_name=lower({0}) and c.table_sche
     #region 各库定制方法
 
     /// <summary>
-    /// The column's type; a text column with a length is a varchar of that length.
+    /// The column's type; a text column with a length is a varchar of that length, and a
+    /// DateTime, which carries no offset, is a timestamp without time zone.
     /// </summary>
     private static NpgsqlDbType TypeOf(DataColumnAttirbute column)
     {
         NpgsqlDbType type = column.Att_DataType_PostgreSQL;
+        if (type == NpgsqlDbType.TimestampTz)
+        {
+            return NpgsqlDbType.Timestamp;
+        }
         return type == NpgsqlDbType.Text && column.Att_DataLength > 0 && column.Att_DataLength < int.MaxValue ? NpgsqlDbType.Varchar : type;
     }
 
