@@ -123,6 +123,7 @@ namespace BaseLibrary.CDataContext.Tests
             DC.CheckView(new Adult());
             Assert.Equal(new[] { "Ann", "Cid", "Dora" }, DC.Adult.GetData(null, "Name").Select(c => c.Name));
             Assert.Same(DC.Adult, DC.Adult.GetTable());
+            Assert.Equal("Cid", DC.Adult.Where(c => c.Name != "Ann").OrderBy(c => c.Name).FirstOrDefault().Name);
             var names = new List<string>();
             DC.Adult.Reader(c => names.Add(c.Name), "Name <> 'Ann'", "Name desc");
             Assert.Equal(new[] { "Dora", "Cid" }, names);

@@ -1,6 +1,9 @@
 using System;
+using System.Data;
 using System.Linq;
+using BaseLibrary.CDataContext.CSource;
 using SqlSugar;
+using DbType = SqlSugar.DbType;
 using Xunit;
 
 namespace BaseLibrary.CDataContext.Tests
@@ -27,6 +30,19 @@ namespace BaseLibrary.CDataContext.Tests
                 dc.RunSql("drop table if exists Person, Gadget, DataSource_Version, persons");
                 dc.RunSql("drop function if exists trg_keep");
             }
+        }
+
+        [Fact]
+        public void CreateDataBaseMakesADatabaseToConnectTo()
+        {
+            DC.RunSql("drop database if exists backend_created with (force)");
+            using (IDbConnection connection = new SourceByPostgreSql().createDataBase(ConnectionString, "backend_created"))
+            {
+                connection.Open();
+                Assert.Equal("backend_created", connection.Database);
+            }
+            Assert.Null(new SourceByPostgreSql().createDataBase(ConnectionString, "backend_created"));
+            DC.RunSql("drop database backend_created with (force)");
         }
     }
 }
