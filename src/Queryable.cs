@@ -109,7 +109,7 @@ namespace BaseLibrary.CDataContext
 
         public Queryable<T> SelectFields(Expression<Func<T, object>> lambdaSelect)
         {
-            var members = lambdaSelect.Body is NewExpression n ? n.Arguments : new[] { lambdaSelect.Body }.ToList().AsReadOnly();
+            IEnumerable<Expression> members = lambdaSelect.Body is NewExpression n ? n.Arguments : new[] { lambdaSelect.Body };
             fields = string.Join(",", members.Select(Column));
             return this;
         }
