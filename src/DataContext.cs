@@ -628,7 +628,7 @@ namespace BaseLibrary.CDataContext
                         {
                             List_Conn.Remove(n);
                         }
-                        n.Dispose();
+                        n.Dispose(true);
                     }
                 }
             }
@@ -831,7 +831,7 @@ namespace BaseLibrary.CDataContext
                 #endregion
             }
 
-            string tableName = typeof(T).Name;
+            string tableName = this.GetSchema(typeof(T)).Att_Name;
             where = string.IsNullOrWhiteSpace(where) ? "" : " where " + where;
             string runSql = "select " + fields + " from " + tableName + where;
 
@@ -1448,9 +1448,8 @@ namespace BaseLibrary.CDataContext
                     att.Att_DataType_Oracle = column.ColumnDataType.GetValue<OracleDbType>();
                     att.Att_DataType = DataTypeCover.ToDbType(att.Att_DataType_Oracle);
                     break;
-                case DbType.MySql:
-                    att.Att_DataType_MySql = column.ColumnDataType.GetValue<MySqlDbType>();
-                    att.Att_DataType = DataTypeCover.ToDbType(att.Att_DataType_MySql);
+                default:
+                    att.Att_DataType = ISource.GetDBType(column.ColumnDataType);
                     break;
 
             }

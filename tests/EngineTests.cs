@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using BaseLibrary.CDataContext.CSource;
 using BaseLibrary.ClassLibrary.EAFLog;
 using SqlSugar;
@@ -70,11 +71,15 @@ namespace BaseLibrary.CDataContext.Tests
             using (var dc = new DataContext(new ConnectionConfig { DbType = Provider, ConnectionString = ConnectionString }))
             {
                 Assert.True(dc.ConnTest);
+                IDbConnection dropped;
                 using (DBConn conn = dc.OpenConn())
                 {
-                    Assert.Equal(ConnectionState.Open, conn.Conn.Ado.Connection.State);
+                    dropped = conn.Conn.Ado.Connection;
+                    Assert.Equal(ConnectionState.Open, dropped.State);
                 }
-                Assert.Equal(Provider == DbType.Sqlite ? 1 : 10, dc.MaxConnCount);
+                // The pool drops idle connections on its next check, each second.
+                Thread.Sleep(2500);
+                Assert.Equal(ConnectionState.Closed, dropped.State);
             }
             using (var bad = new DataContext(Provider, BadConnectionString))
             {
@@ -106,11 +111,13 @@ namespace BaseLibrary.CDataContext.Tests
         {
             string dir = Path.Combine(Path.GetTempPath(), "backend-local-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "Person.local"), "{\"TableNameInDB\":\"persons\",\"localColumns\":[{\"ColumnName\":\"Name\",\"ColumnNameInDB\":\"FullName\"}]}");
+            File.WriteAllText(Path.Combine(dir, "Person.local"), "{\"TableNameInDB\":\"persons\",\"localColumns\":[{\"ColumnName\":\"Name\",\"ColumnNameInDB\":\"FullName\"},{\"ColumnName\":\"Id\",\"ColumnNameInDB\":\"PersonId\"}]}");
             using (var dc = new TestContext(Provider, ConnectionString) { Local_Set_Path = dir })
             {
                 dc.CheckTable(new Person());
-                dc.Save(new Person { Name = "Ann", Age = 31 });
+                var ann = new Person { Name = "Ann", Age = 31 };
+                dc.Save(ann);
+                Assert.Equal(1, ann.Id);
                 Assert.Equal("Ann", dc.GetList<string>("select FullName from persons").Single());
                 Assert.Equal("Ann", dc.Person.FirstOrDefault(c => c.Age == 31).Name);
             }
@@ -235,6 +242,9 @@ namespace BaseLibrary.CDataContext.Tests
             Assert.Equal(new object[] { 2, "Bob", "Cid" }, new object[] { bySql.TotalCount, bySql.Rows[0].Values.Single(), bySql.Rows[1].Values.Single() });
             var sugar = DC.Pager(DC.Person.Query, 2, 3);
             Assert.Equal(new object[] { 4, 1 }, new object[] { sugar.TotalCount, sugar.Rows.Count });
+            DC.CheckTable(new Renamed());
+            DC.Save(new Renamed { Id = 1, Name = "Ann" });
+            Assert.Equal(1, DC.Pager<Renamed>(1, 5).TotalCount);
         }
 
         [Fact]
@@ -250,6 +260,8 @@ namespace BaseLibrary.CDataContext.Tests
             CSYS_TableColumn name = DC.GetTableColumns("Person").Single(c => c.ColumnName.Equals("Name", StringComparison.OrdinalIgnoreCase));
             Assert.True(name.IsNullAble && name.ColumnDataLength == 50 && !string.IsNullOrWhiteSpace(name.Indexes_Name));
             Assert.Contains(DC.GetTableColumnsAttribute("Person"), a => a.IsPrimaryKey && a.IsIdentity && a.Att_Column.Equals("Id", StringComparison.OrdinalIgnoreCase));
+            DC.RunSql("create table Priced(Id integer, Label varchar(20), Price decimal(8,2))");
+            Assert.Equal(new[] { System.Data.DbType.Int32, System.Data.DbType.String, System.Data.DbType.Decimal }, DC.GetTableColumnsAttribute("Priced").Select(a => a.Att_DataType));
             Assert.Contains(DC.GetTriggers(), t => t.TriggerName == "trg_person" && t.TableName.Equals("Person", StringComparison.OrdinalIgnoreCase));
             var source = new Source { DC = DC };
             string table = source.GetDbTables().Single(t => t.Name.Equals("Person", StringComparison.OrdinalIgnoreCase)).Name;
@@ -272,7 +284,7 @@ namespace BaseLibrary.CDataContext.Tests
             string person = File.ReadAllText(Directory.GetFiles(Path.Combine(dir, "Tables")).Single(f => Path.GetFileName(f).Equals("Person.cs", StringComparison.OrdinalIgnoreCase)));
             Assert.Contains("namespace Generated.Tables", person);
             Assert.Contains("IsPrimaryKey=true", person);
-            Assert.Contains(" Age { get; set; }", person, StringComparison.OrdinalIgnoreCase);
+            Assert.Contains("public Int32 Age { get; set; }", person, StringComparison.OrdinalIgnoreCase);
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Linq;
 using BaseLibrary.CDataContext.CAttribute;
+using BaseLibrary.CDataContext.CSource;
 using SqlSugar;
 using DbType = SqlSugar.DbType;
 using Xunit;
@@ -23,11 +24,29 @@ namespace BaseLibrary.CDataContext.Tests
         {
             using (var dc = new DataContext(Settings.Server(DbType.MySql)))
             {
-                dc.RunSql("drop view if exists Adult");
+                dc.RunSql("drop view if exists Adult, Youngest");
                 dc.RunSql("drop procedure if exists AddNumbers");
                 dc.RunSql("drop procedure if exists ModulePager");
-                dc.RunSql("drop table if exists Person, Gadget, DataSource_Version, persons");
+                dc.RunSql("drop table if exists Person, Gadget, DataSource_Version, persons, people, Priced, Herb, Typed");
             }
+        }
+
+        [Fact]
+        public void TablesAndViewsAreMadeUnderTheirMySqlNamesAndTypes()
+        {
+            DC.CheckTable(new Herb());
+            CSYS_TableColumn[] columns = DC.GetColumns("Herb");
+            Assert.Equal(new[] { "herb_id", "herb_name", "Price" }, columns.Select(c => c.ColumnName));
+            Assert.Equal("PRI", columns.Single(c => c.ColumnName == "herb_id").PrimaryKeyName);
+            Assert.NotNull(columns.Single(c => c.ColumnName == "herb_name").Indexes_Name);
+            Assert.Equal("decimal(8,2)", DC.GetList<string>("select COLUMN_TYPE from information_schema.COLUMNS where TABLE_SCHEMA = database() and TABLE_NAME = 'Herb' and COLUMN_NAME = 'Price'").Single());
+
+            DC.RunSql("create table Typed(Flag tinyint, Big bigint, Code char(2))");
+            Assert.Equal(new[] { typeof(byte), typeof(long), typeof(string) }, DC.GetTableColumnsAttribute("Typed").Select(a => DataTypeCover.ToType(a.Att_DataType)));
+
+            AddPeople();
+            DC.CheckView(new Youngest());
+            Assert.Equal(new[] { "Bob" }, DC.GetList<string>("select Name from Youngest"));
         }
 
         [Fact]
@@ -44,6 +63,22 @@ namespace BaseLibrary.CDataContext.Tests
             DC.GetListByModule(changed);
             Assert.Equal(12, changed.Total);
         }
+    }
+
+    /// <summary>Its key, name and index stand under other names; Memo is not in the database.</summary>
+    public class Herb : CEntity
+    {
+        [DataColumnAttirbute(IsPrimaryKey = true, IsIdentity = true, Att_DataSourceColumnName = "herb_id")]
+        public int Id { get; set; }
+
+        [DataColumnAttirbute(Att_DataSourceColumnName = "herb_name", Att_DataLength = 40, Att_ISIndexes = true)]
+        public string Name { get; set; }
+
+        [DataColumnAttirbute(Att_IsInDataBase = false)]
+        public string Memo { get; set; }
+
+        [DataColumnAttirbute(Att_DataLength = 8, Att_DecimalDigit = 2)]
+        public decimal? Price { get; set; }
     }
 
     public class AddNumbers : CSqlModule

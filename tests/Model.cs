@@ -76,6 +76,28 @@ namespace BaseLibrary.CDataContext.Tests
         public override CEntity[] OnCreated() => new CEntity[] { new Gadget { Label = "starter", Weight = 1, Stock = 7 } };
     }
 
+    /// <summary>Stored under other names: the table as people, Name as full_name; no key.</summary>
+    [DataTableattirbute(Att_Name = "people")]
+    public class Renamed : CEntity
+    {
+        public int Id { get; set; }
+
+        [DataColumnAttirbute(Att_DataSourceColumnName = "full_name")]
+        public string Name { get; set; }
+    }
+
+    /// <summary>Its SQLite and MySQL text differ from the general one.</summary>
+    public class Youngest : CViewEnitity
+    {
+        public string Name { get; set; }
+
+        public override string Select_Sql() => "select Name from Person";
+
+        public override string Select_SqlSqlite() => "select Name from Person where Age < 18";
+
+        public override string Select_SqlMysql() => "select Name from Person where Age < 18";
+    }
+
     public class TestContext : DataContext
     {
         public CTable<Person> Person = new CTable<Person>();

@@ -27,7 +27,7 @@ namespace BaseLibrary.CDataContext.Tests
             using (var dc = new DataContext(Settings.Server(DbType.PostgreSQL)))
             {
                 dc.RunSql("drop view if exists Adult");
-                dc.RunSql("drop table if exists Person, Gadget, DataSource_Version, persons");
+                dc.RunSql("drop table if exists Person, Gadget, DataSource_Version, persons, people, Priced");
                 dc.RunSql("drop function if exists trg_keep");
             }
         }

@@ -38,7 +38,7 @@ namespace BaseLibrary.CDataContext.Tests
             var youngest = new Youngest();
             DC.CheckView(youngest);
             var view = (DataViewAttribute)youngest.GetSchema();
-            Assert.Equal(new[] { "select Name from Person", "select Name from Person where Age < 18" }, new[] { view.Select_sqlMySql, view.Select_sqlSqlite });
+            Assert.Equal(new[] { "select Name from Person", "select Name from Person where Age < 18" }, new[] { view.Select_sqlServer, view.Select_sqlSqlite });
             Assert.Equal(new[] { "Bob" }, DC.GetList<string>("select Name from Youngest"));
 
             DC.Local_Set_Path = Path.Combine(Path.GetTempPath(), "backend-local-" + Guid.NewGuid().ToString("N"));
@@ -87,6 +87,26 @@ namespace BaseLibrary.CDataContext.Tests
             Assert.Equal(2, DC.Person.Count());
             DC.Delete(DC.Person.ToList());
             Assert.Equal(0, DC.Person.Count());
+        }
+
+        [Fact]
+        public void RowsWithoutIdentityAreFoundByTheirKeyOrEveryColumn()
+        {
+            var press = new Publisher { Code = "p1", Name = "Old" };
+            DC.CheckTable(press);
+            DC.Save(press);
+            press.Name = "New";
+            DC.Save(press);
+            Assert.Equal("New", DC.GetList<string>("select pub_name from Publisher").Single());
+            DC.Delete(press);
+            Assert.Empty(DC.GetList("select * from Publisher"));
+
+            var renamed = new Renamed { Id = 1, Name = "Ann" };
+            DC.CheckTable(renamed);
+            DC.Save(renamed);
+            renamed.Name = "Anne";
+            DC.Save(renamed);
+            Assert.Equal("Anne", DC.GetList<string>("select full_name from people").Single());
         }
 
         [Fact]
@@ -204,22 +224,21 @@ namespace BaseLibrary.CDataContext.Tests
             DC.RunSql("delete from Person");
             Assert.True(DC.Revert(backup));
             Assert.Equal(4, DC.Person.Count());
+            Assert.False(DC.Revert(Settings.NewSqliteFile()));
+            Assert.Equal(4, DC.Person.Count());
             Assert.False(DC.Backup("/no/such/folder/backup.db"));
         }
     }
 
-    [DataTableattirbute(Att_Name = "people")]
-    public class Renamed : CEntity
+    /// <summary>Keyed by a text code; Name is stored as pub_name.</summary>
+    public class Publisher : CEntity
     {
-        public int Id { get; set; }
-    }
+        [DataColumnAttirbute(IsPrimaryKey = true, Att_DataLength = 10)]
+        public string Code { get; set; }
 
-    public class Youngest : CViewEnitity
-    {
+        [DataColumnAttirbute(Att_DataSourceColumnName = "pub_name")]
         public string Name { get; set; }
 
-        public override string Select_Sql() => "select Name from Person";
-
-        public override string Select_SqlSqlite() => "select Name from Person where Age < 18";
+        public int? Year { get; set; }
     }
 }

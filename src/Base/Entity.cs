@@ -309,8 +309,14 @@ namespace BaseLibrary.CDataContext.Base
 
         public void Truncate()
         {
-            // Each engine empties the table its own way (SQLite has no TRUNCATE).
-            this.DC.ISource.Clear<T>(null);
+            // SQLite has no TRUNCATE: it empties the table through its Clear.
+            if (this.DC.connConfig.DbType == SqlSugar.DbType.Sqlite)
+            {
+                this.DC.ISource.Clear<T>(null);
+                return;
+            }
+            // The table name is inserted without quoting.
+            this.DC.RunSql(string.Format("truncate table {0}", GetSchema().Att_Name));
         }
         //按查询删除
         public int Delete()

@@ -15,8 +15,9 @@ namespace BaseLibrary.CDataContext.CSource
         public DataContext DC { get; set; }
 
         /// <summary>
-        /// Maps integer types to MySQL type names, signed and unsigned alike to the same name;
-        /// every other type falls back to its enum name, for example VarChar gives "VarChar".
+        /// Maps integer types to MySQL type names, signed and unsigned alike to the same name, and
+        /// NewDecimal and String to decimal and char; every other type falls back to its enum
+        /// name, for example VarChar gives "VarChar".
         /// </summary>
         private string GetDataSourceTypeName(MySqlDbType AppDataType)
         {
@@ -36,6 +37,10 @@ namespace BaseLibrary.CDataContext.CSource
                 case MySqlDbType.Int64:
                 case MySqlDbType.UInt64:
                     return "bigint";
+                case MySqlDbType.NewDecimal:
+                    return "decimal";
+                case MySqlDbType.String:
+                    return "char";
                 default:
                     return EnumEx.GetName<MySqlDbType>(AppDataType);
             }
@@ -63,6 +68,7 @@ namespace BaseLibrary.CDataContext.CSource
                         _sql += string.Format("({0})", column.Att_DataLength);
                     break;
                 case MySqlDbType.Decimal:
+                case MySqlDbType.NewDecimal:
                     // Precision outside 1 to 65 becomes 18, so a length of 0 with 2 digits gives
                     // "decimal(18,2)". This writes back into the column attribute, so later uses
                     // see 18 too.
@@ -160,7 +166,7 @@ namespace BaseLibrary.CDataContext.CSource
                 if (columns == null || columns.Length == 0)
                 {
                     //No Tables
-                    DC.RunSql(string.Format("create table {0} ({1} {2})", scheme.Att_Name, string.Join(",", scheme.ListColumns.Select(c => GetColumnSql(c as DataColumnAttirbute)).ToArray()), scheme.ListColumns.Count(c => (c as DataColumnAttirbute).IsPrimaryKey) == 0 ? "" : ", PRIMARY KEY (" + scheme.ListColumns.Where(c => (c as DataColumnAttirbute).IsPrimaryKey).FirstOrDefault().Att_Column + " )"));
+                    DC.RunSql(string.Format("create table {0} ({1} {2})", scheme.Att_Name, string.Join(",", scheme.ListColumns.Where(c => c.Att_IsInDataBase).Select(c => GetColumnSql(c as DataColumnAttirbute)).ToArray()), scheme.ListColumns.Count(c => (c as DataColumnAttirbute).IsPrimaryKey) == 0 ? "" : ", PRIMARY KEY (" + scheme.ListColumns.Where(c => (c as DataColumnAttirbute).IsPrimaryKey).FirstOrDefault().Att_DataSourceColumnName + " )"));
                     // A new instance of the entity type supplies seed records from OnCreated,
                     // which are saved right after the table is created; a failing save is logged
                     // and does not stop the check.
@@ -261,7 +267,7 @@ namespace BaseLibrary.CDataContext.CSource
                     {
                         try
                         {
-                            DC.RunSql(string.Format("alter table {0} add index {1} ({2})", scheme.Att_Name, ix.Att_IndexesName, ix.Att_Column));
+                            DC.RunSql(string.Format("alter table {0} add index {1} ({2})", scheme.Att_Name, ix.Att_IndexesName, ix.Att_DataSourceColumnName));
                         }
                         catch (Exception ex) { DC.WriteLog(ex.Message, EAFLog.MsgType.error, true); }
                     }
@@ -287,7 +293,7 @@ namespace BaseLibrary.CDataContext.CSource
             foreach (var view in views.Where(c => !string.IsNullOrWhiteSpace(c.Select_sqlMySql)))
             {
                 var _source_sql = DC.GetList<string>("select VIEW_DEFINITION from information_schema.VIEWS where TABLE_NAME={0}", view.Att_Name).FirstOrDefault();
-                var _my_sql = string.Format("Create View {0} as {1}", view.Att_Name, view.Select_sql);
+                var _my_sql = string.Format("Create View {0} as {1}", view.Att_Name, view.Select_sqlMySql);
                 if (string.IsNullOrWhiteSpace(_source_sql))
                 {
                     DC.RunSql(_my_sql);
@@ -630,7 +636,7 @@ namespace BaseLibrary.CDataContext.CSource
         /// </summary>
         public DbType GetDBType(string DBTypeInDB)
         {
-            return DataTypeCover.ToDbType( EnumEx.GetValues<MySqlDbType>().FirstOrDefault(c => c.ToString().ToLower() == DBTypeInDB.ToLower()));
+            return DataTypeCover.ToDbType( EnumEx.GetValues<MySqlDbType>().FirstOrDefault(c => GetDataSourceTypeName(c).ToLower() == DBTypeInDB.ToLower()));
         }
 
         public List<Dictionary<string, object>> GetViewColumns(string ViewName)

@@ -374,7 +374,7 @@ namespace BaseLibrary.CDataContext.CSource
             {
                 // The stored procedure text is joined line by line and compared with the newly
                 // built text. The procedure is only replaced when the two differ.
-                string oldSql = string.Join("\r\n", this.DC.GetList<string>("select text from all_source where TYPE='PROCEDURE' AND  NAME='{0}' order by line", module.Att_Name).ToArray());
+                string oldSql = string.Join("\r\n", this.DC.GetList<string>("select text from all_source where TYPE='PROCEDURE' AND  NAME={0} order by line", module.Att_Name).ToArray());
                 List<string> paraSqlList = new List<string>();
                 foreach (var item in module.List_Param)
                 {

@@ -23,7 +23,8 @@ namespace BaseLibrary.CDataContext.CSource
         public bool Revert(string backFilePath, string newDataBase = "", string s_DataSourcePath = "", string s_DataSourceLogPath = "")
         {
             string target = string.IsNullOrWhiteSpace(newDataBase) ? DC.connConfig.ConnectionString : ConnectionChange(DC.connConfig.ConnectionString, newDataBase);
-            return Copy(ConnectionChange(DC.connConfig.ConnectionString, backFilePath), target);
+            // The backup file is opened read-only, so a missing one fails instead of being created empty
+            return Copy(new SqliteConnectionStringBuilder(ConnectionChange(DC.connConfig.ConnectionString, backFilePath)) { Mode = SqliteOpenMode.ReadOnly }.ToString(), target);
         }
 
         private bool Copy(string sourceConnectionString, string targetConnectionString)

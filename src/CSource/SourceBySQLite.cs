@@ -291,7 +291,7 @@ from pragma_table_info({0}) p order by p.cid", tableName).ToArray();
                 command.Parameters.Clear();
                 command.CommandText = string.Format("select max({0}) from {1}", identity.Att_DataSourceColumnName, tableScheme.Att_Name);
                 int i = DataConver.ToInt(command.ExecuteScalar());
-                entity.SetValue(identity.Att_DataSourceColumnName, i);
+                entity.SetValue(identity.Att_Column, i);
             }
             entity.SetStatu(EEntityStatus.None);
         }
@@ -323,7 +323,7 @@ from pragma_table_info({0}) p order by p.cid", tableName).ToArray();
             {
                 for (int i = 0; i < tableScheme.ListColumns.Count; i++)
                 {
-                    if (tableScheme.ListColumns[i].Att_IsInDataBase && changedColumns.Count(c => c == tableScheme.ListColumns[i].Att_DataSourceColumnName) != 0)
+                    if (tableScheme.ListColumns[i].Att_IsInDataBase && changedColumns.Count(c => c == tableScheme.ListColumns[i].Att_Column) != 0)
                     {
                         sets.Add($"{tableScheme.ListColumns[i].Att_DataSourceColumnName}=@value{i}");
                         command.Parameters.Add(GetParameter($"@value{i}", entity.GetValue(tableScheme.ListColumns[i].Att_Column), tableScheme.ListColumns[i] as DataColumnAttirbute));
@@ -333,14 +333,14 @@ from pragma_table_info({0}) p order by p.cid", tableName).ToArray();
                 {
                     if (tableScheme.ListColumns[i].Att_IsInDataBase)
                     {
-                        if (entity.GetDefaultValue(tableScheme.ListColumns[i].Att_DataSourceColumnName) == null)
+                        if (entity.GetDefaultValue(tableScheme.ListColumns[i].Att_Column) == null)
                         {
                             wheres.Add($"{tableScheme.ListColumns[i].Att_DataSourceColumnName} is null");
                         }
                         else
                         {
                             wheres.Add($"{tableScheme.ListColumns[i].Att_DataSourceColumnName}=@oldValue{i}");
-                            command.Parameters.Add(GetParameter($"@oldValue{i}", entity.GetDefaultValue(tableScheme.ListColumns[i].Att_DataSourceColumnName), tableScheme.ListColumns[i] as DataColumnAttirbute));
+                            command.Parameters.Add(GetParameter($"@oldValue{i}", entity.GetDefaultValue(tableScheme.ListColumns[i].Att_Column), tableScheme.ListColumns[i] as DataColumnAttirbute));
                         }
                     }
                 }
@@ -349,14 +349,14 @@ from pragma_table_info({0}) p order by p.cid", tableName).ToArray();
             {
                 for (int i = 0; i < tableScheme.ListColumns.Count(); i++)
                 {
-                    if (tableScheme.ListColumns[i].Att_IsInDataBase && (tableScheme.ListColumns[i] as DataColumnAttirbute) != columnPK && changedColumns.Count(c => c == tableScheme.ListColumns[i].Att_DataSourceColumnName) != 0)
+                    if (tableScheme.ListColumns[i].Att_IsInDataBase && (tableScheme.ListColumns[i] as DataColumnAttirbute) != columnPK && changedColumns.Count(c => c == tableScheme.ListColumns[i].Att_Column) != 0)
                     {
                         sets.Add($"{tableScheme.ListColumns[i].Att_DataSourceColumnName}=@value{i}");
-                        command.Parameters.Add(GetParameter($"@value{i}", entity.GetValue(tableScheme.ListColumns[i].Att_DataSourceColumnName), tableScheme.ListColumns[i] as DataColumnAttirbute));
+                        command.Parameters.Add(GetParameter($"@value{i}", entity.GetValue(tableScheme.ListColumns[i].Att_Column), tableScheme.ListColumns[i] as DataColumnAttirbute));
                     }
                 }
                 wheres.Add($"{columnPK.Att_DataSourceColumnName}=@oldValue");
-                command.Parameters.Add(GetParameter($"@oldValue", entity.GetDefaultValue(columnPK.Att_DataSourceColumnName), columnPK));
+                command.Parameters.Add(GetParameter($"@oldValue", entity.GetDefaultValue(columnPK.Att_Column), columnPK));
             }
             command.CommandText = string.Format("update {0} set {1} where {2}", tableScheme.Att_Name, string.Join(" , ", sets.ToArray()), string.Join(" and ", wheres.ToArray()));
             command.ExecuteNonQuery();
@@ -427,6 +427,7 @@ from pragma_table_info({0}) p order by p.cid", tableName).ToArray();
             {
                 command.CommandText = sql + string.Join(" and ", tableScheme.ListColumns.Select(c =>
                 {
+                    if (entity.GetDefaultValue(c.Att_Column) == null) return $"{c.Att_DataSourceColumnName} is null";
                     return $"{c.Att_DataSourceColumnName}=@value{tableScheme.ListColumns.IndexOf(c)}";
                 }));
                 for (int c = 0; c < tableScheme.ListColumns.Count; c++)
@@ -493,6 +494,11 @@ from pragma_table_info({0}) p order by p.cid", tableName).ToArray();
 
         public System.Data.DbType GetDBType(string DBTypeInDB)
         {
+            // decimal and numeric name no storage class: SQLite gives them NUMERIC affinity
+            if (DBTypeInDB.ToLower() == "decimal" || DBTypeInDB.ToLower() == "numeric")
+            {
+                return System.Data.DbType.Decimal;
+            }
             return DataTypeCover.ToDbType(BaseLibrary.ClassLibrary.EnumEx.GetValues<Microsoft.Data.Sqlite.SqliteType>().FirstOrDefault(c => c.ToString().ToLower() == DBTypeInDB.ToLower()));
         }
     }

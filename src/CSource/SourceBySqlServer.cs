@@ -456,7 +456,7 @@ DC.RunSql($@"sp_updateextendedproperty @name = N'MS_Description', @value = {{0}}
 
                 // The definition SQL Server keeps in sql_modules is the CREATE statement as
                 // submitted, so the two can match word for word.
-                string sql_before = $"Create View {view.Att_Name} as {view.Select_sql}";
+                string sql_before = $"Create View {view.Att_Name} as {view.Select_sqlServer}";
                 if (string.IsNullOrWhiteSpace(sql))
                 {
                     DC.RunSql(sql_before);
