@@ -109,7 +109,11 @@ namespace BaseLibrary.CDataContext
 
         public Queryable<T> SelectFields(Expression<Func<T, object>> lambdaSelect)
         {
-            IEnumerable<Expression> members = lambdaSelect.Body is NewExpression n ? n.Arguments : new[] { lambdaSelect.Body };
+            IEnumerable<Expression> members = new[] { lambdaSelect.Body };
+            if (lambdaSelect.Body is NewExpression)
+            {
+                members = (lambdaSelect.Body as NewExpression).Arguments;
+            }
             fields = string.Join(",", members.Select(Column));
             return this;
         }
@@ -175,7 +179,7 @@ namespace BaseLibrary.CDataContext
 
         public decimal AVG(Expression<Func<T, object>> lambdaField)
         {
-            return Convert.ToDecimal(Aggregate("avg", lambdaField) ?? 0);
+            return Convert.ToDecimal(Aggregate("avg", lambdaField));
         }
 
         public object Max(Expression<Func<T, object>> lambdaField)
@@ -199,11 +203,29 @@ namespace BaseLibrary.CDataContext
         #endregion
 
         #region SQL
-        private DataTableViewBaseAttribute Schema => DC.GetSchema(typeof(T));
+        private DataTableViewBaseAttribute Schema
+        {
+            get
+            {
+                return DC.GetSchema(typeof(T));
+            }
+        }
 
-        private string WhereText => where.Length == 0 ? "" : " where " + where;
+        private string WhereText
+        {
+            get
+            {
+                return where.Length == 0 ? "" : " where " + where;
+            }
+        }
 
-        private string Text => Select((distinct ? "distinct " : "") + fields) + (orders.Count == 0 ? "" : " order by " + string.Join(",", orders));
+        private string Text
+        {
+            get
+            {
+                return Select((distinct ? "distinct " : "") + fields) + (orders.Count == 0 ? "" : " order by " + string.Join(",", orders));
+            }
+        }
 
         private string Select(string selectFields)
         {
@@ -229,16 +251,17 @@ namespace BaseLibrary.CDataContext
 
         private static Expression Unwrap(Expression e)
         {
-            while (e is UnaryExpression u && u.NodeType == ExpressionType.Convert)
+            while (e is UnaryExpression && e.NodeType == ExpressionType.Convert)
             {
-                e = u.Operand;
+                e = (e as UnaryExpression).Operand;
             }
             return e;
         }
 
         private static bool IsColumn(Expression e)
         {
-            return Unwrap(e) is MemberExpression m && m.Expression is ParameterExpression;
+            MemberExpression member = Unwrap(e) as MemberExpression;
+            return member != null && member.Expression is ParameterExpression;
         }
 
         /// <summary>
@@ -247,7 +270,8 @@ namespace BaseLibrary.CDataContext
         private string Column(Expression e)
         {
             string name = ((MemberExpression)Unwrap(e)).Member.Name;
-            return Schema.ListColumns.FirstOrDefault(c => c.Att_Column == name)?.Att_DataSourceColumnName ?? name;
+            var column = Schema.ListColumns.FirstOrDefault(c => c.Att_Column == name);
+            return column == null ? name : column.Att_DataSourceColumnName;
         }
 
         private static readonly Dictionary<ExpressionType, string[]> operators = new Dictionary<ExpressionType, string[]>
@@ -266,11 +290,12 @@ namespace BaseLibrary.CDataContext
         private string Sql(Expression e)
         {
             e = Unwrap(e);
-            if (e is BinaryExpression b && (b.NodeType == ExpressionType.AndAlso || b.NodeType == ExpressionType.OrElse))
+            BinaryExpression c = e as BinaryExpression;
+            if (c != null && (c.NodeType == ExpressionType.AndAlso || c.NodeType == ExpressionType.OrElse))
             {
-                return "(" + Sql(b.Left) + (b.NodeType == ExpressionType.AndAlso ? " and " : " or ") + Sql(b.Right) + ")";
+                return "(" + Sql(c.Left) + (c.NodeType == ExpressionType.AndAlso ? " and " : " or ") + Sql(c.Right) + ")";
             }
-            if (e is BinaryExpression c && operators.ContainsKey(c.NodeType))
+            if (c != null && operators.ContainsKey(c.NodeType))
             {
                 bool columnLeft = IsColumn(c.Left);
                 object value = Evaluate(columnLeft ? c.Right : c.Left);
@@ -281,9 +306,9 @@ namespace BaseLibrary.CDataContext
                 }
                 return column + operators[c.NodeType][columnLeft ? 0 : 1] + Param(value);
             }
-            if (e is UnaryExpression u && u.NodeType == ExpressionType.Not)
+            if (e.NodeType == ExpressionType.Not)
             {
-                return "not (" + Sql(u.Operand) + ")";
+                return "not (" + Sql((e as UnaryExpression).Operand) + ")";
             }
             if (IsColumn(e))
             {
@@ -299,33 +324,95 @@ namespace BaseLibrary.CDataContext
         #endregion
 
         #region IList<T>: 查询结果
-        private List<T> Result => result ?? (result = ToList());
+        private List<T> Result
+        {
+            get
+            {
+                if (result == null)
+                {
+                    result = ToList();
+                }
+                return result;
+            }
+        }
 
-        public T this[int index] { get => Result[index]; set => Result[index] = value; }
+        public T this[int index]
+        {
+            get
+            {
+                return Result[index];
+            }
+            set
+            {
+                Result[index] = value;
+            }
+        }
 
-        int ICollection<T>.Count => Result.Count;
+        int ICollection<T>.Count
+        {
+            get
+            {
+                return Result.Count;
+            }
+        }
 
-        public bool IsReadOnly => false;
+        public bool IsReadOnly
+        {
+            get
+            {
+                return false;
+            }
+        }
 
-        public void Add(T item) => Result.Add(item);
+        public void Add(T item)
+        {
+            Result.Add(item);
+        }
 
-        public void Clear() => Result.Clear();
+        public void Clear()
+        {
+            Result.Clear();
+        }
 
-        public bool Contains(T item) => Result.Contains(item);
+        public bool Contains(T item)
+        {
+            return Result.Contains(item);
+        }
 
-        public void CopyTo(T[] array, int arrayIndex) => Result.CopyTo(array, arrayIndex);
+        public void CopyTo(T[] array, int arrayIndex)
+        {
+            Result.CopyTo(array, arrayIndex);
+        }
 
-        public int IndexOf(T item) => Result.IndexOf(item);
+        public int IndexOf(T item)
+        {
+            return Result.IndexOf(item);
+        }
 
-        public void Insert(int index, T item) => Result.Insert(index, item);
+        public void Insert(int index, T item)
+        {
+            Result.Insert(index, item);
+        }
 
-        public bool Remove(T item) => Result.Remove(item);
+        public bool Remove(T item)
+        {
+            return Result.Remove(item);
+        }
 
-        public void RemoveAt(int index) => Result.RemoveAt(index);
+        public void RemoveAt(int index)
+        {
+            Result.RemoveAt(index);
+        }
 
-        public IEnumerator<T> GetEnumerator() => Result.GetEnumerator();
+        public IEnumerator<T> GetEnumerator()
+        {
+            return Result.GetEnumerator();
+        }
 
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
         #endregion
     }
 }

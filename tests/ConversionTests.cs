@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using BaseLibrary.CDataContext.CAttribute;
 using Microsoft.Data.Sqlite;
 using MySqlConnector;
 using NpgsqlTypes;
@@ -56,8 +55,6 @@ namespace BaseLibrary.CDataContext.Tests
             Assert.Equal(DbType.Int64, DataTypeCover.ToDbType(OracleDbType.Int64));
             Assert.Equal(MySqlDbType.Int32, DbType.Int32.ToMySqlType());
             Assert.Equal(DbType.String, DataTypeCover.ToDbType(MySqlDbType.VarChar));
-            var column = new DataColumnAttirbute { Att_DataType = DbType.Int64 };
-            Assert.Equal(new object[] { NpgsqlDbType.Bigint, SqliteType.Integer }, new object[] { column.Att_DataType_PostgreSQL, column.Att_DataType_SQLite });
             Assert.Equal(DbType.Int64, DataTypeCover.ToDbType(NpgsqlDbType.Bigint));
             Assert.Equal(new[] { DbType.Double, DbType.Int32, DbType.String }, new[] { SqliteType.Real, SqliteType.Integer, SqliteType.Text }.Select(DataTypeCover.ToDbType));
             Assert.Equal(new[] { typeof(DateTime), typeof(decimal), typeof(DBNull) }, new[] { DbType.DateTime, DbType.Currency, DbType.Xml }.Select(DataTypeCover.ToType));

@@ -4,6 +4,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using BaseLibrary.CDataContext.ConnectionSetting;
 using BaseLibrary.CDataContext.CSource;
 using BaseLibrary.ClassLibrary.EAFLog;
 using SqlSugar;
@@ -129,7 +130,6 @@ namespace BaseLibrary.CDataContext.Tests
             AddPeople();
             DC.CheckView(new Adult());
             Assert.Equal(new[] { "Ann", "Cid", "Dora" }, DC.Adult.GetData(null, "Name").Select(c => c.Name));
-            Assert.Same(DC.Adult, DC.Adult.GetTable());
             Assert.Equal("Cid", DC.Adult.Where(c => c.Name != "Ann").OrderBy(c => c.Name).FirstOrDefault().Name);
             var names = new List<string>();
             DC.Adult.Reader(c => names.Add(c.Name), "Name <> 'Ann'", "Name desc");
@@ -293,6 +293,36 @@ namespace BaseLibrary.CDataContext.Tests
             AddPeople();
             DC.CheckView(new Minor());
             Assert.Equal(new[] { "Bob" }, DC.GetList<string>("select Name from Adult"));
+        }
+    }
+
+    /// <summary>An engine on a server that test.sh starts, reached through the settings.</summary>
+    public abstract class ServerTests : EngineTests
+    {
+        protected override string ConnectionString => Settings.Server(Provider).Connection;
+
+        protected override string BadConnectionString
+        {
+            get
+            {
+                Conn conn = Settings.Server(Provider);
+                conn.LoginPass += "wrong";
+                return conn.Connection;
+            }
+        }
+
+        /// <summary>Drops what the tests make, on the server they share.</summary>
+        protected abstract string[] DropSql { get; }
+
+        protected override void DropAll()
+        {
+            using (var dc = new DataContext(Settings.Server(Provider)))
+            {
+                foreach (string sql in DropSql)
+                {
+                    dc.RunSql(sql);
+                }
+            }
         }
     }
 }

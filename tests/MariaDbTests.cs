@@ -1,35 +1,28 @@
-using System;
 using System.Data;
 using System.Linq;
 using BaseLibrary.CDataContext.CAttribute;
 using BaseLibrary.CDataContext.CSource;
-using SqlSugar;
 using DbType = SqlSugar.DbType;
 using Xunit;
 
 namespace BaseLibrary.CDataContext.Tests
 {
     /// <summary>The MySQL engine's jobs against the MariaDB server that test.sh starts.</summary>
-    public class MariaDbTests : EngineTests
+    public class MariaDbTests : ServerTests
     {
         protected override DbType Provider => DbType.MySql;
-        protected override string ConnectionString => Settings.Server(DbType.MySql).Connection;
-        protected override string BadConnectionString => ConnectionString.Replace("Password=", "Password=wrong");
         protected override string[] TriggerSql => new[] { "create trigger trg_person before insert on Person for each row set new.Age = new.Age" };
         protected override string OldGadgetSql => "create table Gadget(Id int not null auto_increment primary key, Label varchar(30), Weight varchar(10))";
         protected override string IntegerType => "int";
         protected override bool ListsViews => false;
 
-        protected override void DropAll()
+        protected override string[] DropSql => new[]
         {
-            using (var dc = new DataContext(Settings.Server(DbType.MySql)))
-            {
-                dc.RunSql("drop view if exists Adult, Youngest");
-                dc.RunSql("drop procedure if exists AddNumbers");
-                dc.RunSql("drop procedure if exists ModulePager");
-                dc.RunSql("drop table if exists Person, Gadget, DataSource_Version, persons, people, Priced, Herb, Typed");
-            }
-        }
+            "drop view if exists Adult, Youngest",
+            "drop procedure if exists AddNumbers",
+            "drop procedure if exists ModulePager",
+            "drop table if exists Person, Gadget, DataSource_Version, persons, people, Priced, Herb, Typed"
+        };
 
         [Fact]
         public void TablesAndViewsAreMadeUnderTheirMySqlNamesAndTypes()

@@ -3,8 +3,9 @@ using BaseLibrary.CDataContext.CAttribute;
 namespace BaseLibrary.CDataContext.CSource
 {
     /// <summary>
-    /// Maps the engine's table catalogue; SchemaName is read from the "user_name" column, so the
-    /// property and column names differ on purpose.
+    /// Maps the engine's table catalogue. The DataTable and DataColumn attributes only describe the
+    /// catalogue's columns ("name", "user_name"); every engine's catalogue SQL aliases them to the
+    /// property names, and the rows are read by those.
     /// </summary>
     [DataTable("sys_tables", "系统表", "系统定义")]
     public class CSYS_Table : CEntity

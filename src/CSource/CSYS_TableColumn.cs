@@ -6,8 +6,9 @@ namespace BaseLibrary.CDataContext.CSource
     /// One row per table column. ColumnDataLength and DecimalDigit are non-nullable ints although
     /// their columns allow null, so a null reads as 0. PrimaryKeyName, DF_Name and Indexes_Name
     /// hold names rather than flags; an empty value means the column has no such key, default
-    /// constraint or index. DF_Name maps to the "DF_ColumnName" column, so renaming either side
-    /// breaks the binding. IsIndentity keeps its spelling because the column is named the same way.
+    /// constraint or index. The DataColumn attributes only describe the catalogue's columns (DF_Name's
+    /// is "DF_ColumnName"); every engine's catalogue SQL aliases them to the property names, and the
+    /// rows are read by those. IsIndentity keeps its spelling because the SQL aliases to it.
     /// </summary>
     [DataTable("sys_columns", "系统列表", "系统定义")]
     public class CSYS_TableColumn : CEntity

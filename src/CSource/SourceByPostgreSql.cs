@@ -205,7 +205,7 @@ from information_schema.columns c where c.table_name=lower({0}) and c.table_sche
         return DC.GetList<string>("select table_name from information_schema.views where table_schema=current_schema() order by table_name").ToArray();
     }
 
-    public List<System.Collections.Generic.Dictionary<string, object>> GetViewColumns(string ViewName)
+    public List<Dictionary<string, object>> GetViewColumns(string ViewName)
     {
         return DC.GetList("select c.column_name as \"ColumnsName\", " + TypeName + " as \"ColumnsType\" from information_schema.columns c where c.table_schema=current_schema() and c.table_name=lower({0}) order by c.ordinal_position", ViewName);
     }
@@ -219,8 +219,8 @@ from information_schema.columns c where c.table_name=lower({0}) and c.table_sche
         var model = _entity as CEntity;
         command.Parameters.Clear();
         var tableScheme = model.GetSchema();
-        var insertColumns = new System.Collections.Generic.List<string>();
-        var insertValues = new System.Collections.Generic.List<string>();
+        var insertColumns = new List<string>();
+        var insertValues = new List<string>();
         for (int i = 0; i < tableScheme.ListColumns.Count; i++)
         {
             if (!tableScheme.ListColumns[i].Att_IsInDataBase || (tableScheme.ListColumns[i] as DataColumnAttirbute).IsIdentity) continue;
@@ -245,8 +245,7 @@ from information_schema.columns c where c.table_name=lower({0}) and c.table_sche
     }
 
     /// <summary>
-    /// Only changed columns are written. The row is found by the primary key, else by the
-    /// identity column, else by every stored column's value as first loaded.
+    /// 只写入变化的字段; 按主键定位记录, 否则按标识列, 否则按所有字段加载时的值
     /// </summary>
     public void Update<T>(T _entity, IDbCommand command)
     {
@@ -256,7 +255,7 @@ from information_schema.columns c where c.table_name=lower({0}) and c.table_sche
         var changeColumnNames = model.GetChangeColumns();
         if (changeColumnNames.Length == 0) return;//记录没有变化
         var key = KeyColumn(tableScheme);
-        var sets = new System.Collections.Generic.List<string>();
+        var sets = new List<string>();
         for (int i = 0; i < tableScheme.ListColumns.Count; i++)
         {
             if (!tableScheme.ListColumns[i].Att_IsInDataBase || tableScheme.ListColumns[i] == key || !changeColumnNames.Contains(tableScheme.ListColumns[i].Att_Column)) continue;
@@ -281,7 +280,7 @@ from information_schema.columns c where c.table_name=lower({0}) and c.table_sche
     private string KeyWhere(CEntity model, DataTableViewBaseAttribute tableScheme, IDbCommand command)
     {
         var key = KeyColumn(tableScheme);
-        var wheres = new System.Collections.Generic.List<string>();
+        var wheres = new List<string>();
         for (int i = 0; i < tableScheme.ListColumns.Count; i++)
         {
             var column = tableScheme.ListColumns[i] as DataColumnAttirbute;
@@ -468,8 +467,7 @@ from information_schema.columns c where c.table_name=lower({0}) and c.table_sche
     #region 各库定制方法
 
     /// <summary>
-    /// The column's type; a text column with a length is a varchar of that length, and a
-    /// DateTime, which carries no offset, is a timestamp without time zone.
+    /// 字段类型: 有长度的文本为该长度的varchar, 不带时区的DateTime为timestamp without time zone
     /// </summary>
     private static NpgsqlDbType TypeOf(DataColumnAttirbute column)
     {

@@ -145,18 +145,49 @@ namespace BaseLibrary.ClassLibrary
             }
         }
 
-        public static int ToInt(this object value, int def = 0) => To(value, def, v => Convert.ToInt32(v));
-        public static long ToLong(this object value, long def = 0) => To(value, def, v => Convert.ToInt64(v));
-        public static short ToShort(this object value, short def = 0) => To(value, def, v => Convert.ToInt16(v));
-        public static short ToInt16(this object value, short def = 0) => ToShort(value, def);
-        public static long ToInt64(this object value, long def = 0) => ToLong(value, def);
-        public static sbyte ToSByte(this object value, sbyte def = 0) => To(value, def, v => Convert.ToSByte(v));
-        public static byte ToByte(this object value, byte def = 0) => To(value, def, v => Convert.ToByte(v));
-        public static DateTime ToDateTime(this object value, DateTime def = default) => To(value, def, v => Convert.ToDateTime(v));
+        public static int ToInt(this object value, int def = 0)
+        {
+            return To(value, def, v => Convert.ToInt32(v));
+        }
+
+        public static long ToLong(this object value, long def = 0)
+        {
+            return To(value, def, v => Convert.ToInt64(v));
+        }
+
+        public static short ToShort(this object value, short def = 0)
+        {
+            return To(value, def, v => Convert.ToInt16(v));
+        }
+
+        public static short ToInt16(this object value, short def = 0)
+        {
+            return ToShort(value, def);
+        }
+
+        public static long ToInt64(this object value, long def = 0)
+        {
+            return ToLong(value, def);
+        }
+
+        public static sbyte ToSByte(this object value, sbyte def = 0)
+        {
+            return To(value, def, v => Convert.ToSByte(v));
+        }
+
+        public static byte ToByte(this object value, byte def = 0)
+        {
+            return To(value, def, v => Convert.ToByte(v));
+        }
+
+        public static DateTime ToDateTime(this object value, DateTime def = default)
+        {
+            return To(value, def, v => Convert.ToDateTime(v));
+        }
 
         public static bool ToBool(this object value, bool def = false)
         {
-            return To(value, def, v => v is string s && !bool.TryParse(s, out _) ? Convert.ToDecimal(s) != 0 : Convert.ToBoolean(v));
+            return To(value, def, v => v is string && !bool.TryParse((string)v, out _) ? Convert.ToDecimal(v) != 0 : Convert.ToBoolean(v));
         }
     }
 }
