@@ -230,7 +230,7 @@ from information_schema.columns c where c.table_name=lower({0}) and c.table_sche
         }
         command.CommandText = $"insert into {tableScheme.Att_Name}({string.Join(" , ", insertColumns)}) values({string.Join(" , ", insertValues)})";
         var identity = tableScheme.ListColumns.Select(c => c as DataColumnAttirbute).FirstOrDefault(c => c.IsIdentity);
-        DC.WriteLog(command.CommandText, isShowTime: DC.IsDebug);
+        DC.WriteLog(command.CommandText);
         if (identity != null)
         {
             // The generated value comes back from the same command.
@@ -263,7 +263,7 @@ from information_schema.columns c where c.table_name=lower({0}) and c.table_sche
             command.Parameters.Add(GetParameter($"@value{i}", model.GetValue(tableScheme.ListColumns[i].Att_Column), tableScheme.ListColumns[i] as DataColumnAttirbute));
         }
         command.CommandText = $"update {tableScheme.Att_Name} set {string.Join(" , ", sets)} where {KeyWhere(model, tableScheme, command)}";
-        DC.WriteLog(command.CommandText, isShowTime: DC.IsDebug);
+        DC.WriteLog(command.CommandText);
         command.ExecuteNonQuery();
         model.SetStatu();
     }
@@ -376,8 +376,9 @@ from information_schema.columns c where c.table_name=lower({0}) and c.table_sche
     {
         var model = _entity as CEntity;
         command.Parameters.Clear();
-        command.CommandText = $"delete from {model.GetSchema().Att_Name} where {KeyWhere(model, model.GetSchema(), command)}";
-        DC.WriteLog(command.CommandText, isShowTime: DC.IsDebug);
+        var tableScheme = model.GetSchema();
+        command.CommandText = $"delete from {tableScheme.Att_Name} where {KeyWhere(model, tableScheme, command)}";
+        DC.WriteLog(command.CommandText);
         command.ExecuteNonQuery();
         model.SetStatu(EEntityStatus.Deleted);
     }
