@@ -8,6 +8,6 @@ namespace  BaseLibrary.CDataContext
         /// 是否重写(默认true)
         /// </summary>
         [DefaultValue(true)]
-        public static bool ReWrite { set; get; }
+        public static bool ReWrite { set; get; } = true;
     }
 }

@@ -68,7 +68,7 @@ namespace BaseLibrary.CDataContext
                         case SqlSugar.DbType.SqlServer:
                             {
                                 key = "@" + key;
-                                SqlParameter parm = new SqlParameter(key, param[i]);
+                                SqlParameter parm = new SqlParameter(key, param[trueIndexs[i]]);
                                 r.Parameters.Add(parm);
                             }
                             break;
@@ -76,7 +76,7 @@ namespace BaseLibrary.CDataContext
                         case SqlSugar.DbType.Oracle:
                             {
                                 key = ":" + key;
-                                object value = param[i];
+                                object value = param[trueIndexs[i]];
                                 // Oracle gets 1 or 0 instead of bool, matching the Byte mapping in
                                 // DataTypeCover.ToOracleType.
                                 if (value is bool) { value = DataConver.ToBool(value, false) == true ? 1 : 0; }
@@ -89,7 +89,7 @@ namespace BaseLibrary.CDataContext
                                 key = "@" + key;
                                 var pamater = r.CreateParameter();
                                 pamater.ParameterName = key;
-                                pamater.Value = param[i];
+                                pamater.Value = param[trueIndexs[i]];
                                 r.Parameters.Add(pamater);
                             }
                             break;
@@ -97,7 +97,7 @@ namespace BaseLibrary.CDataContext
                     // Replace rewrites every occurrence of the same {n}.
                     sql = sql.Replace("{" + trueIndexs[i].ToString() + "}", key);
                 }
-                catch (Exception ex) { throw new Exception(string.Format("{0}\r\n{1}\r\n{2}", ex.Message, trueIndexs[i].ToString(), param[i])); }
+                catch (Exception ex) { throw new Exception(string.Format("{0}\r\n{1}\r\n{2}", ex.Message, trueIndexs[i].ToString(), param[trueIndexs[i]])); }
             }
             r.CommandText = sql;
             return r;

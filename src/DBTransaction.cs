@@ -98,8 +98,7 @@ namespace BaseLibrary.CDataContext
         /// <returns>命令对象</returns>
         public IDbCommand CreateCommand(string sql, params object[] param)
         {
-            // Same placeholder scheme as DBConn.CreateCommand: distinct sorted {n} indices take
-            // param values in order.
+            // Same placeholder scheme as DBConn.CreateCommand: each distinct {n} takes param[n].
             var r = CreateCommand();
             int[] indexs = (from Match c in Regex.Matches(sql, "[{]+[0-9]+[}]") select new { index = DataConver.ToInt(Regex.Replace(c.Value, "[{}]", ""), 0) }).OrderBy(c => c.index).Select(c => c.index).ToArray();
 
@@ -122,7 +121,7 @@ namespace BaseLibrary.CDataContext
                         case SqlSugar.DbType.SqlServer:
                             {
                                 key = "@" + key;
-                                SqlParameter parm = new SqlParameter(key, param[i]);
+                                SqlParameter parm = new SqlParameter(key, param[trueIndexs[i]]);
                                 r.Parameters.Add(parm);
                             }
                             break;
@@ -130,7 +129,7 @@ namespace BaseLibrary.CDataContext
                         case SqlSugar.DbType.Oracle:
                             {
                                 key = ":" + key;
-                                object value = param[i];
+                                object value = param[trueIndexs[i]];
                                 // Oracle gets 1 or 0 instead of bool, matching
                                 // DataTypeCover.ToOracleType.
                                 if (value is bool) { value = DataConver.ToBool(value, false) == true ? 1 : 0; }
@@ -143,14 +142,14 @@ namespace BaseLibrary.CDataContext
                                 key = "@" + key;
                                 var pamater = r.CreateParameter();
                                 pamater.ParameterName = key;
-                                pamater.Value = param[i];
+                                pamater.Value = param[trueIndexs[i]];
                                 r.Parameters.Add(pamater);
                             }
                             break;
                     }
                     sql = sql.Replace("{" + trueIndexs[i].ToString() + "}", key);
                 }
-                catch (Exception ex) { throw new Exception(string.Format("{0}\r\n{1}\r\n{2}", ex.Message, trueIndexs[i].ToString(), param[i])); }
+                catch (Exception ex) { throw new Exception(string.Format("{0}\r\n{1}\r\n{2}", ex.Message, trueIndexs[i].ToString(), param[trueIndexs[i]])); }
             }
             r.CommandText = sql;
             return r;
@@ -190,14 +189,18 @@ namespace BaseLibrary.CDataContext
         {
             // Runs at once inside the transaction and returns the affected row count. Nothing
             // persists until Commit.
-            return this.CreateCommand(sql, param).ExecuteNonQuery();
+            using (IDbCommand cmd = this.CreateCommand(sql, param))
+            {
+                return cmd.ExecuteNonQuery();
+            }
         }
 
         public void Dispose()
         {
-            // Work that was never committed or rolled back is rolled back here.
-            if (this.isRund == false) { this.Rollback(); }
-            if (this.DBConn != null) { this.DBConn.Dispose(); }
+            // Work that was never committed or rolled back is rolled back here; the client is
+            // disposed even when that rollback throws.
+            try { if (this.isRund == false) { this.Rollback(); } }
+            finally { if (this.DBConn != null) { this.DBConn.Dispose(); } }
         }
     }
 }

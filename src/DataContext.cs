@@ -153,6 +153,8 @@ namespace BaseLibrary.CDataContext
         /// <summary>建立的连接集合</summary>
         internal List<DBConn> List_Conn = new List<DBConn>();
         private readonly CTimer timer_ListenConnection = new CTimer() { Interval = 1000 };
+        /// <summary>OpenConn的等待与取得连接在同一把锁内, 并发打开时不超过MaxConnCount</summary>
+        private readonly object lock_OpenConn = new object();
         /// <summary>模块执行管理器</summary>
         public ModulePager ModulePager = new ModulePager();
         /// <summary>获取更新sql集合，其中key为数据库版本，系统会根据版本号大小自动判定执行顺序</summary>
@@ -354,6 +356,10 @@ namespace BaseLibrary.CDataContext
             WriteLog(sql, MsgType.调试信息, IsDebug);
             using (DBConn conn = OpenConn()/* 打开链接 */)
             {
+                if (conn == null)
+                {
+                    return new List<Dictionary<string, object>>();
+                }
                 WriteLog(sql, MsgType.调试信息, IsDebug);
                 using (IDbCommand cmd = conn.CreateCommand(sql, parm))
                 {
@@ -657,85 +663,88 @@ namespace BaseLibrary.CDataContext
                     timer_ListenConnection.Stop();
                 }
             });
-            //如果流水池满连接处于等待状态
-            int count = 0;
-            lock (List_Conn)
+            lock (lock_OpenConn)
             {
-                count = List_Conn.Where(c => c.IsRunning).Count()/*找出流水池中在使用的连接数*/;
-
-            }
-            if (MaxConnCount > 0)
-            {
-                while (count >= MaxConnCount/* 等到至少有一个未在使用的连接 */)
+                //如果流水池满连接处于等待状态
+                int count = 0;
+                lock (List_Conn)
                 {
-                    Thread.Sleep(200);
-                    lock (List_Conn)
-                    {
-                        count = List_Conn.Where(c => c.IsRunning).Count()/*找出流水池中在使用的连接数*/;
+                    count = List_Conn.Where(c => c.IsRunning).Count()/*找出流水池中在使用的连接数*/;
 
+                }
+                if (MaxConnCount > 0)
+                {
+                    while (count >= MaxConnCount/* 等到至少有一个未在使用的连接 */)
+                    {
+                        Thread.Sleep(200);
+                        lock (List_Conn)
+                        {
+                            count = List_Conn.Where(c => c.IsRunning).Count()/*找出流水池中在使用的连接数*/;
+
+                        }
+                    }
+
+                }
+                lock (List_Conn)
+                {
+                    for (int i = 0; i < List_Conn.Count; i++)
+                    {
+                        /* 对流水池中每一连接判断如果为不处于使用中 则返回 */
+                        if (!List_Conn[i].IsRunning/* 表示连接不在使用中 */)
+                        {
+                            conn = List_Conn[i];
+                            try
+                            {
+                                if (conn.Conn.Ado.Connection.State != ConnectionState.Open)
+                                {
+                                    conn.Conn.Open();
+                                }
+
+                                conn.IsRunning = true;
+                            }
+                            catch (Exception e)
+                            {
+                                conn.Conn.Close();
+                                conn.Conn.Dispose();
+                                WriteLog("打开数据库连接失败：" + e.Message, MsgType.异常, true, true);
+                                List_Conn.Remove(conn);
+                                i--;
+                                conn = null;
+                                continue;
+
+                            }
+                        }
+                        if (conn != null)
+                        {
+                            break;
+                        }
                     }
                 }
-
-            }
-            lock (List_Conn)
-            {
-                for (int i = 0; i < List_Conn.Count; i++)
+                if (conn == null)
                 {
-                    /* 对流水池中每一连接判断如果为不处于使用中 则返回 */
-                    if (!List_Conn[i].IsRunning/* 表示连接不在使用中 */)
+                    lock (List_Conn)
                     {
-                        conn = List_Conn[i];
+                        conn = new DBConn() { Conn = Conn };
+
                         try
                         {
-                            if (conn.Conn.Ado.Connection.State != ConnectionState.Open)
-                            {
-                                conn.Conn.Open();
-                            }
 
+                            conn.Conn.Open();
                             conn.IsRunning = true;
+                            List_Conn.Add(conn);
+
                         }
                         catch (Exception e)
                         {
-                            conn.Conn.Close();
-                            conn.Conn.Dispose();
                             WriteLog("打开数据库连接失败：" + e.Message, MsgType.异常, true, true);
-                            List_Conn.Remove(conn);
-                            i--;
+                            conn.Conn.Dispose();
                             conn = null;
-                            continue;
-
+                            //移除异常连接
+                            List_Conn.Remove(conn);
                         }
                     }
-                    if (conn != null)
-                    {
-                        break;
-                    }
+
                 }
-            }
-            if (conn == null)
-            {
-                lock (List_Conn)
-                {
-                    conn = new DBConn() { Conn = Conn };
-
-                    try
-                    {
-
-                        conn.Conn.Open();
-                        conn.IsRunning = true;
-                        List_Conn.Add(conn);
-
-                    }
-                    catch (Exception e)
-                    {
-                        WriteLog("打开数据库连接失败：" + e.Message, MsgType.异常, true, true);
-                        conn.Conn.Dispose();
-                        conn = null;
-                        //移除异常连接
-                        List_Conn.Remove(conn);
-                    }
-                }
-
             }
             return conn;
         }
@@ -835,7 +844,7 @@ namespace BaseLibrary.CDataContext
             where = string.IsNullOrWhiteSpace(where) ? "" : " where " + where;
             string runSql = "select " + fields + " from " + tableName + where;
 
-            return PagerSql<T>(pageIndex, pageSize, runSql, where, order);
+            return PagerSql<T>(pageIndex, pageSize, runSql, "", order);
         }
 
         /// <summary>
@@ -875,7 +884,7 @@ namespace BaseLibrary.CDataContext
 
             }
             string runSql = "select " + fields + " from " + tableViewName + where;
-            return PagerSql(pageIndex, pageSize, runSql, where, order);
+            return PagerSql(pageIndex, pageSize, runSql, "", order);
         }
 
         /// <summary>
@@ -939,6 +948,7 @@ namespace BaseLibrary.CDataContext
 
             PagerBack<Dictionary<string, object>> back = new PagerBack<Dictionary<string, object>>();
             where = string.IsNullOrWhiteSpace(where) ? "" : " where " + where;
+            sql += where;
 
             if (string.IsNullOrWhiteSpace(order))
             {
@@ -1276,7 +1286,7 @@ namespace BaseLibrary.CDataContext
                 }
                 catch (Exception)
                 {
-
+                    throw;
                 }
             }
         }
@@ -1378,7 +1388,7 @@ namespace BaseLibrary.CDataContext
                 }
                 catch (Exception)
                 {
-
+                    throw;
                 }
             }
         }
@@ -1827,6 +1837,7 @@ namespace BaseLibrary.CDataContext
             catch (System.Exception e)
             {
                 Log?.Write(e);
+                throw;
             }
         }
         #region 架构处理

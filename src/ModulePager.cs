@@ -56,8 +56,8 @@ namespace BaseLibrary.CDataContext
                 return @"
 READS SQL DATA
 BEGIN
-	declare searchSql char;
-	declare countSql char;
+	declare searchSql text;
+	declare countSql text;
 	if IFNULL(pagerIndex,0)=0 then
 		set pagerIndex=1;	
 	end if;
@@ -65,11 +65,14 @@ BEGIN
 		set pagerSize=50;
 	end if;
     set countSql=concat('select count(*) into @totalCount from (',runSql,') as t');
-    set searchSql=concat(  runSql,' LIMIT ',(PagerIndex*PagerSize),' , ',pagerSize);
+    set searchSql=concat(  runSql,' ',IFNULL(searchOrderBy,''),' LIMIT ',((PagerIndex-1)*PagerSize),' , ',pagerSize);
     set @countSql=countSql;
     PREPARE backTotalCount from @countSql;
     execute backTotalCount;
     set totalCount=@totalCount;
+    set @searchSql=searchSql;
+    PREPARE backDataRow from @searchSql;
+    execute backDataRow;
 END";
             }
         }

@@ -25,7 +25,7 @@ namespace BaseLibrary.CDataContext.Tests
         protected EngineTests()
         {
             DropAll();
-            DC = new TestContext(Provider, ConnectionString) { Log = new Log(LogFile) };
+            DC = new TestContext(Provider, ConnectionString) { Log = new Log(LogFile), Local_Set_Path = Path.Combine(Path.GetTempPath(), "backend-local-" + Guid.NewGuid().ToString("N")) };
             DC.CheckAllSchema();
         }
 
@@ -189,6 +189,7 @@ namespace BaseLibrary.CDataContext.Tests
             AddPeople();
             Assert.Equal(1, DC.RunSql("update Person set Age = {0} where Name = {1}", 40, "Bob"));
             Assert.Equal(40, DC.GetList<Person>("select * from Person where Name = {0}", "Bob").Single().Age);
+            Assert.Equal("Bob", DC.GetList<string>("select Name from Person where Age = {2} and Name = {0}", "Bob", "unused", 40).Single());
             Assert.Equal("Bob", DC.GetList("select Name from Person where Age = {0}", 40).Single().Values.Single());
             var names = new List<string>();
             DC.Reader<Person>(p => names.Add(p.Name), "select * from Person where Age > {0} order by Age", 30);
@@ -237,7 +238,7 @@ namespace BaseLibrary.CDataContext.Tests
             Assert.Equal(new object[] { 4, "Dora" }, new object[] { byType.TotalCount, byType.Rows.Single().Name });
             var byName = DC.Pager("Person", 1, 2, "Age > 20");
             Assert.Equal(new object[] { 3, "Ann", "Cid" }, new object[] { byName.TotalCount, byName.Rows[0].Values.ElementAt(1), byName.Rows[1].Values.ElementAt(1) });
-            Assert.Equal(new[] { "Dora", "Ann" }, DC.PagerSql<Person>(1, 2, "select * from Person", "", "Age desc").Rows.Select(c => c.Name));
+            Assert.Equal(new[] { "Ann", "Cid" }, DC.PagerSql<Person>(1, 2, "select * from Person", "Age < 50", "Age desc").Rows.Select(c => c.Name));
             var bySql = DC.PagerSql(1, 10, "select Name from Person where Age < {0}", "", "Name", 30);
             Assert.Equal(new object[] { 2, "Bob", "Cid" }, new object[] { bySql.TotalCount, bySql.Rows[0].Values.Single(), bySql.Rows[1].Values.Single() });
             var sugar = DC.Pager(DC.Person.Query, 2, 3);

@@ -55,6 +55,10 @@ namespace BaseLibrary.CDataContext.Tests
             var changed = new AddNumbers { A = 3, B = 4 };
             DC.GetListByModule(changed);
             Assert.Equal(12, changed.Total);
+
+            AddPeople();
+            var page = DC.PagerByModule("select Name from Person", "order by Name", 1, 3);
+            Assert.Equal(new object[] { 4, "Ann", "Cid" }, new object[] { page.TotalCount, page.Rows[0].Values.Single(), page.Rows[2].Values.Single() });
         }
     }
 

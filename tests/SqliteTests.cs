@@ -41,16 +41,7 @@ namespace BaseLibrary.CDataContext.Tests
             Assert.Equal(new[] { "select Name from Person", "select Name from Person where Age < 18" }, new[] { view.Select_sqlServer, view.Select_sqlSqlite });
             Assert.Equal(new[] { "Bob" }, DC.GetList<string>("select Name from Youngest"));
 
-            DC.Local_Set_Path = Path.Combine(Path.GetTempPath(), "backend-local-" + Guid.NewGuid().ToString("N"));
-            Config.ReWrite = true;
-            try
-            {
-                DC.CheckTable(new Gadget());
-            }
-            finally
-            {
-                Config.ReWrite = false;
-            }
+            DC.CheckTable(new Gadget());
             Assert.Contains("\"TableNameInDB\":\"Gadget\"", File.ReadAllText(Path.Combine(DC.Local_Set_Path, "Gadget.local")));
         }
 
@@ -81,9 +72,11 @@ namespace BaseLibrary.CDataContext.Tests
         [Fact]
         public void SavingAListIsOneTransaction()
         {
-            DC.Save(new List<CEntity> { new Person { Name = "Ann", Age = 31 }, new Gadget { Label = "no table" } });
+            Assert.ThrowsAny<Exception>(() => DC.Save(new List<CEntity> { new Person { Name = "Ann", Age = 31 }, new Gadget { Label = "no table" } }));
             Assert.Equal(0, DC.Person.Count());
             DC.Save(new List<Person> { new Person { Name = "Ann", Age = 31 }, new Person { Name = "Bob", Age = 12 } });
+            Assert.Equal(2, DC.Person.Count());
+            Assert.ThrowsAny<Exception>(() => DC.Delete(new List<CEntity> { DC.Person.FirstOrDefault(), new Gadget() }));
             Assert.Equal(2, DC.Person.Count());
             DC.Delete(DC.Person.ToList());
             Assert.Equal(0, DC.Person.Count());
