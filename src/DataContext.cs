@@ -53,7 +53,7 @@ namespace BaseLibrary.CDataContext
 
         /// <summary>是否为调试模式，修改属性默认值为true，调试模式执行导数据时记录sql日志</summary>
         [DefaultValue(true)]
-        public bool IsDebug { get; set; }
+        public bool IsDebug { get; set; } = true;
         /// <summary>Log记录日志</summary>
         public ClassLibrary.EAFLog.Log Log { get; set; }
         
