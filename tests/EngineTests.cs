@@ -165,6 +165,14 @@ namespace BaseLibrary.CDataContext.Tests
             DC.Person.AddAndSave(new Person { Name = "Eve", Age = 50 });
             Assert.Equal(new[] { "Ann31", "Bob13", "Dora70", "Eve50" }, DC.Person.OrderBy(c => c.Id).ToList().Select(c => c.Name + c.Age));
             Assert.Equal(new DateTime(1990, 5, 6, 7, 8, 9), DC.Person.FirstOrDefault(c => c.Name == "Ann").Born);
+
+            people[3].Id += 100;
+            DC.Save(people[3]);
+            DC.CheckTable(new Renamed());
+            var nameless = new Renamed { Id = 2, Note = "not stored" };
+            DC.Save(nameless);
+            DC.Delete(nameless);
+            Assert.Empty(DC.GetList("select * from people"));
         }
 
         [Fact]

@@ -16,8 +16,11 @@ namespace BaseLibrary.CDataContext.Tests
         protected override string IntegerType => "int";
         protected override bool ListsViews => false;
 
+        private string OtherDatabase => Settings.Server(Provider).DataName + "_other";
+
         protected override string[] DropSql => new[]
         {
+            "drop table if exists " + OtherDatabase + ".Gadget",
             "drop view if exists Adult, Youngest",
             "drop procedure if exists AddNumbers",
             "drop procedure if exists ModulePager",
@@ -29,13 +32,19 @@ namespace BaseLibrary.CDataContext.Tests
         {
             DC.CheckTable(new Herb());
             CSYS_TableColumn[] columns = DC.GetColumns("Herb");
-            Assert.Equal(new[] { "herb_id", "herb_name", "Price" }, columns.Select(c => c.ColumnName));
+            Assert.Equal(new[] { "herb_id", "herb_name", "Price", "Notes", "Level" }, columns.Select(c => c.ColumnName));
             Assert.Equal("PRI", columns.Single(c => c.ColumnName == "herb_id").PrimaryKeyName);
             Assert.NotNull(columns.Single(c => c.ColumnName == "herb_name").Indexes_Name);
             Assert.Equal("decimal(8,2)", DC.GetList<string>("select COLUMN_TYPE from information_schema.COLUMNS where TABLE_SCHEMA = database() and TABLE_NAME = 'Herb' and COLUMN_NAME = 'Price'").Single());
+            DC.CheckTable(new Herb());
+            Assert.DoesNotContain("MODIFY", Logged);
+
+            DC.RunSql("create table " + OtherDatabase + ".Gadget(Other int)");
+            DC.CheckTable(new Gadget());
+            Assert.Equal("starter", DC.GetList<Gadget>("select * from Gadget").Single().Label);
 
             DC.RunSql("create table Typed(Flag tinyint, Big bigint, Code char(2))");
-            Assert.Equal(new[] { typeof(byte), typeof(long), typeof(string) }, DC.GetTableColumnsAttribute("Typed").Select(a => DataTypeCover.ToType(a.Att_DataType)));
+            Assert.Equal(new[] { typeof(sbyte), typeof(long), typeof(string) }, DC.GetTableColumnsAttribute("Typed").Select(a => DataTypeCover.ToType(a.Att_DataType)));
 
             AddPeople();
             DC.CheckView(new Youngest());
@@ -62,7 +71,7 @@ namespace BaseLibrary.CDataContext.Tests
         }
     }
 
-    /// <summary>Its key, name and index stand under other names; Memo is not in the database.</summary>
+    /// <summary>Its key, name and index stand under other names; Memo is not in the database; Notes is a longtext and Level a signed tinyint.</summary>
     public class Herb : CEntity
     {
         [DataColumnAttirbute(IsPrimaryKey = true, IsIdentity = true, Att_DataSourceColumnName = "herb_id")]
@@ -76,6 +85,12 @@ namespace BaseLibrary.CDataContext.Tests
 
         [DataColumnAttirbute(Att_DataLength = 8, Att_DecimalDigit = 2)]
         public decimal? Price { get; set; }
+
+        [DataColumnAttirbute(Att_DataType_MySql = MySqlConnector.MySqlDbType.LongText)]
+        public string Notes { get; set; }
+
+        [DataColumnAttirbute(Att_DataType_MySql = MySqlConnector.MySqlDbType.Byte)]
+        public short Level { get; set; }
     }
 
     public class AddNumbers : CSqlModule

@@ -76,7 +76,7 @@ namespace BaseLibrary.CDataContext.Tests
         public override CEntity[] OnCreated() => new CEntity[] { new Gadget { Label = "starter", Weight = 1, Stock = 7 } };
     }
 
-    /// <summary>Stored under other names: the table as people, Name as full_name; no key.</summary>
+    /// <summary>Stored under other names: the table as people, Name as full_name; no key; Note is not stored.</summary>
     [DataTableattirbute(Att_Name = "people")]
     public class Renamed : CEntity
     {
@@ -84,6 +84,9 @@ namespace BaseLibrary.CDataContext.Tests
 
         [DataColumnAttirbute(Att_DataSourceColumnName = "full_name")]
         public string Name { get; set; }
+
+        [DataColumnAttirbute(Att_IsInDataBase = false)]
+        public string Note { get; set; }
     }
 
     /// <summary>Its SQLite and MySQL text differ from the general one.</summary>

@@ -1,4 +1,7 @@
+using System;
 using System.Data;
+using System.Linq;
+using BaseLibrary.CDataContext.CAttribute;
 using BaseLibrary.CDataContext.CSource;
 using DbType = SqlSugar.DbType;
 using Xunit;
@@ -23,6 +26,20 @@ namespace BaseLibrary.CDataContext.Tests
             "drop table if exists Person, Gadget, DataSource_Version, persons, people, Priced",
             "drop function if exists trg_keep"
         };
+
+        [Fact]
+        public void IndexedParameterWritesATimestamp()
+        {
+            AddPeople();
+            var born = new DateTime(2001, 2, 3, 4, 5, 6, 789);
+            var column = (DataColumnAttirbute)new Person().GetSchema().ListColumns.Single(c => c.Att_Column == "Born");
+            using (DBConn conn = DC.OpenConn())
+            using (IDbCommand cmd = conn.CreateCommand("update Person set Born = @value0 where Name = 'Bob'", new[] { DC.GetParameter(0, born, column) }))
+            {
+                cmd.ExecuteNonQuery();
+            }
+            Assert.Equal(born, DC.Person.FirstOrDefault(c => c.Name == "Bob").Born);
+        }
 
         [Fact]
         public void CreateDataBaseMakesADatabaseToConnectTo()

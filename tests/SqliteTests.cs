@@ -217,7 +217,34 @@ namespace BaseLibrary.CDataContext.Tests
             Assert.False(DC.Revert(Settings.NewSqliteFile()));
             Assert.Equal(4, DC.Person.Count());
             Assert.False(DC.Backup("/no/such/folder/backup.db"));
+
+            string created = Settings.NewSqliteFile();
+            using (var connection = new CSource.SourceBySQLite().createDataBase("Data Source=" + created))
+            {
+                connection.Open();
+            }
+            Assert.True(new FileInfo(created).Length > 0);
         }
+
+        [Fact]
+        public void FailedRebuildKeepsTheOldTable()
+        {
+            DC.RunSql(OldGadgetSql);
+            DC.RunSql("insert into Gadget(Label, Weight) values('old', '12')");
+            Assert.ThrowsAny<Exception>(() => DC.CheckTable(new StrictGadget()));
+            Assert.Equal("old", DC.GetList<string>("select Label from Gadget").Single());
+        }
+    }
+
+    /// <summary>Gadget with a required Code that has no value for the rows already there.</summary>
+    [DataTableattirbute(Att_Name = "Gadget")]
+    public class StrictGadget : CEntity
+    {
+        [DataColumnAttirbute(IsPrimaryKey = true, IsIdentity = true)]
+        public int Id { get; set; }
+
+        [DataColumnAttirbute(Att_AlowNULL = false)]
+        public string Code { get; set; }
     }
 
     /// <summary>Keyed by a text code; Name is stored as pub_name.</summary>

@@ -23,6 +23,7 @@ namespace BaseLibrary.CDataContext.CSource
         {
             switch (AppDataType)
             {
+                case MySqlDbType.Byte:
                 case MySqlDbType.UByte:
                     return "tinyint";
                 case MySqlDbType.Int16:
@@ -56,9 +57,6 @@ namespace BaseLibrary.CDataContext.CSource
             switch (column.Att_DataType_MySql)
             {
                 case MySqlDbType.VarChar:
-                case MySqlDbType.TinyText:
-                case MySqlDbType.MediumText:
-                case MySqlDbType.LongText:
                 case MySqlDbType.Text:
                     // Zero or int.MaxValue means no length was set, and both become 255, so 0
                     // gives "(255)" and 100 gives "(100)".
@@ -95,7 +93,7 @@ namespace BaseLibrary.CDataContext.CSource
         {
             foreach (DataColumnAttirbute item in table.ListColumns.Where(c => (c as DataColumnAttirbute).IsPrimaryKey))
             {
-                return string.Format("CONSTRAINT {0} Primary key clustered({1} asc) WITH (PAD_INDEX  = OFF, STATISTICS_NORECOMPUTE  = OFF, IGNORE_DUP_KEY = OFF, ALLOW_ROW_LOCKS  = ON, ALLOW_PAGE_LOCKS  = ON) ON [PRIMARY]", item.Att_PrimaryKeyName, item.Att_DataSourceColumnName);
+                return string.Format("CONSTRAINT {0} PRIMARY KEY ({1})", item.Att_PrimaryKeyName, item.Att_DataSourceColumnName);
             }
             return "";
         }
@@ -134,11 +132,11 @@ namespace BaseLibrary.CDataContext.CSource
                     // A default stays only when a declared column has the same name and the same
                     // default text; any difference drops it, and the default pass below adds it
                     // again.
-                    if (scheme.ListColumns.Select(c => c as DataColumnAttirbute).Count(c => c.Att_Column == co_Source.ColumnName && c.Att_DefaultValue == co_Source.DefaultValue) <= 0)
+                    if (scheme.ListColumns.Select(c => c as DataColumnAttirbute).Count(c => c.Att_DataSourceColumnName == co_Source.ColumnName && c.Att_DefaultValue == co_Source.DefaultValue) <= 0)
                     {
                         try
                         {
-                            DC.RunSql(string.Format("ALTER TABLE {0} DROP CONSTRAINT {1}", scheme.Att_Name, co_Source.DF_Name));
+                            DC.RunSql(string.Format("ALTER TABLE {0} ALTER {1} DROP DEFAULT", scheme.Att_Name, co_Source.ColumnName));
                         }
                         catch (Exception ex) { DC.WriteLog(ex.Message, EAFLog.MsgType.error, true); }//删除默认值
                         reGet = true;
@@ -207,7 +205,7 @@ namespace BaseLibrary.CDataContext.CSource
                         }
                         else if (
                             colInSource.ColumnDataType.ToLower() != GetDataSourceTypeName(column.Att_DataType_MySql).ToLower() ||
-                            (colInSource.ColumnDataLength != column.Att_DataLength && column.Att_DataLength > 0) ||
+                            (colInSource.ColumnDataLength != column.Att_DataLength && column.Att_DataLength > 0 && colInSource.ColumnDataLength > 0) ||
                             colInSource.IsIndentity != column.IsIdentity ||
                             (colInSource.IsNullAble != column.Att_AlowNULL && !column.IsIdentity)
                             )//Alter column
@@ -274,7 +272,7 @@ namespace BaseLibrary.CDataContext.CSource
                 }
                 foreach (DataColumnAttirbute df in scheme.ListColumns.Where(c => (c as DataColumnAttirbute).Att_DefaultValue_ByMySql != null && c.Att_IsInDataBase))
                 {
-                    if (columns.Count(c => c.ColumnName == df.Att_Column && c.DefaultValue == df.Att_DefaultValue_ByMySql) == 0)
+                    if (columns.Count(c => c.ColumnName == df.Att_DataSourceColumnName && c.DefaultValue == df.Att_DefaultValue_ByMySql) == 0)
                     {
                         try { DC.RunSql(string.Format("ALTER TABLE {0} ALTER {3} SET DEFAULT {2}", scheme.Att_Name, df.Att_DFName, df.Att_DefaultValue_ByMySql, df.Att_DataSourceColumnName)); }
                         catch (Exception ex) { DC.WriteLog(ex.Message, EAFLog.MsgType.error, true); }
@@ -292,7 +290,7 @@ namespace BaseLibrary.CDataContext.CSource
         {
             foreach (var view in views.Where(c => !string.IsNullOrWhiteSpace(c.Select_sqlMySql)))
             {
-                var _source_sql = DC.GetList<string>("select VIEW_DEFINITION from information_schema.VIEWS where TABLE_NAME={0}", view.Att_Name).FirstOrDefault();
+                var _source_sql = DC.GetList<string>("select VIEW_DEFINITION from information_schema.VIEWS where TABLE_SCHEMA=database() and TABLE_NAME={0}", view.Att_Name).FirstOrDefault();
                 var _my_sql = string.Format("Create View {0} as {1}", view.Att_Name, view.Select_sqlMySql);
                 if (string.IsNullOrWhiteSpace(_source_sql))
                 {
@@ -317,9 +315,6 @@ namespace BaseLibrary.CDataContext.CSource
             switch (column.Att_DataType_MySql)
             {
                 case MySqlDbType.VarChar:
-                case MySqlDbType.TinyText:
-                case MySqlDbType.MediumText:
-                case MySqlDbType.LongText:
                 case MySqlDbType.Text:
                     if (column.Att_DataLength == 0 || column.Att_DataLength == int.MaxValue)
                         _sql += "(255)";
@@ -361,7 +356,7 @@ namespace BaseLibrary.CDataContext.CSource
         /// </summary>
         public CSYS_TableColumn[] GetColumns(string tableName, string schemaName = null)
         {
-            return DC.GetList<CSYS_TableColumn>("select \r\n\tt1.TABLE_NAME as tableName,\r\n\tt1.COLUMN_NAME as columnName,\r\n\tt1.DATA_TYPE as columnDataType,\r\n\tt1.CHARACTER_MAXIMUM_LENGTH as columnDataLength,\r\n\tt1.IS_NULLABLE= 'YES' as isNullAble,\r\n\tcase t1.EXTRA when 'auto_increment' then 1 else 0 end as IsIndentity,\r\n    case t1.COLUMN_KEY when 'PRI' then 'PRI' else null end as PrimaryKeyName,\r\n\tt1.COLUMN_DEFAULT as defaultValue,\r\n\tcase t2.INDEX_NAME when 'PRIMARY' then null else t2.INDEX_NAME end as Indexes_Name,\r\nt1.COLUMN_COMMENT as Extended_Property\r\nfrom information_schema.COLUMNS as t1 \r\nleft join information_schema.STATISTICS as t2 on t2.TABLE_SCHEMA=t1.TABLE_SCHEMA and t2.TABLE_NAME=t1.TABLE_NAME and t2.COLUMN_NAME=t1.COLUMN_NAME\r\nwhere t1.TABLE_NAME={0}", tableName).ToArray();
+            return DC.GetList<CSYS_TableColumn>("select \r\n\tt1.TABLE_NAME as tableName,\r\n\tt1.COLUMN_NAME as columnName,\r\n\tt1.DATA_TYPE as columnDataType,\r\n\tifnull(t1.CHARACTER_MAXIMUM_LENGTH, case t1.DATA_TYPE when 'decimal' then t1.NUMERIC_PRECISION end) as columnDataLength,\r\n\tt1.IS_NULLABLE= 'YES' as isNullAble,\r\n\tcase t1.EXTRA when 'auto_increment' then 1 else 0 end as IsIndentity,\r\n    case t1.COLUMN_KEY when 'PRI' then 'PRI' else null end as PrimaryKeyName,\r\n\tt1.COLUMN_DEFAULT as defaultValue,\r\n\tcase t2.INDEX_NAME when 'PRIMARY' then null else t2.INDEX_NAME end as Indexes_Name,\r\nt1.COLUMN_COMMENT as Extended_Property\r\nfrom information_schema.COLUMNS as t1 \r\nleft join information_schema.STATISTICS as t2 on t2.TABLE_SCHEMA=t1.TABLE_SCHEMA and t2.TABLE_NAME=t1.TABLE_NAME and t2.COLUMN_NAME=t1.COLUMN_NAME\r\nwhere t1.TABLE_SCHEMA=database() and t1.TABLE_NAME={0}", tableName).ToArray();
         }
 
         public CSYS_Table[] GetTables()
@@ -409,12 +404,13 @@ namespace BaseLibrary.CDataContext.CSource
                     command.ExecuteNonQuery(); ;
                 }
                 // The entity is marked unchanged only when the command succeeded; on failure the
-                // error is logged and not rethrown, so the entity keeps its previous status.
+                // error is logged and rethrown, and the entity keeps its previous status.
                 model.SetStatu(EEntityStatus.None);
             }
             catch (Exception ex)
             {
                 DC.WriteLog(command.CommandText, ex.Message, EAFLog.MsgType.error, true);
+                throw;
             }
         }
         /// <summary>
@@ -484,6 +480,7 @@ namespace BaseLibrary.CDataContext.CSource
                 wheres.Add(string.Format("{0}=@oldValue", col_id.Att_DataSourceColumnName));
                 command.Parameters.Add(GetParameter(string.Format("@oldValue"), model.GetDefaultValue(col_id.Att_Column), col_id));
             }
+            if (updateValues.Count == 0) return;//只有键列变化
             command.CommandText = string.Format(@"update {0} set {1} where {2}", tableScheme.Att_Name, string.Join(" , ", updateValues.ToArray()), string.Join(" and ", wheres.ToArray()));
             try
             {
@@ -494,6 +491,7 @@ namespace BaseLibrary.CDataContext.CSource
             catch (Exception ex)
             {
                 DC.WriteLog(command.CommandText, ex.Message, EAFLog.MsgType.error, true);
+                throw;
             }
         }
         /// <summary>
@@ -553,8 +551,8 @@ namespace BaseLibrary.CDataContext.CSource
             return parameter;
         }
         /// <summary>
-        /// Without an identity column the row is matched on every column with its current value;
-        /// with one, only the identity column's loaded value is used.
+        /// Without an identity column the row is matched on every stored column with its current
+        /// value, a null one with "is null"; with one, only the identity column's loaded value is used.
         /// </summary>
         public void Delete<T>(T _entity, IDbCommand command)
         {
@@ -565,7 +563,7 @@ namespace BaseLibrary.CDataContext.CSource
             string _sql = "delete from " + tableScheme.Att_Name + " where ";
             if (col_id == null)
             {
-                command.CommandText = _sql + string.Join(" and ", tableScheme.ListColumns.Select(c => c.Att_DataSourceColumnName + "=@value" + tableScheme.ListColumns.IndexOf(c).ToString()));
+                command.CommandText = _sql + string.Join(" and ", tableScheme.ListColumns.Where(c => c.Att_IsInDataBase).Select(c => c.Att_DataSourceColumnName + (model.GetValue(c.Att_Column) == null ? " is null" : "=@value" + tableScheme.ListColumns.IndexOf(c).ToString())));
                 for (int i = 0; i < tableScheme.ListColumns.Count; i++)
                 {
                     command.Parameters.Add(GetParameter(string.Format("@value{0}", i), model.GetValue(tableScheme.ListColumns[i].Att_Column), tableScheme.ListColumns[i] as DataColumnAttirbute));
@@ -585,6 +583,7 @@ namespace BaseLibrary.CDataContext.CSource
             catch (Exception ex)
             {
                 DC.WriteLog(command.CommandText, ex.Message, EAFLog.MsgType.error, true);
+                throw;
             }
         }
 

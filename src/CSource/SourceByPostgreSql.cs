@@ -74,7 +74,7 @@ public class SourceByPostgreSql : ISource
         foreach (DataColumnAttirbute item in table.ListColumns.Where(c => (c as DataColumnAttirbute).IsPrimaryKey))
         {
             var sql =
-                $"CONSTRAINT {item.Att_PrimaryKeyName} Primary key clustered({item.Att_DataSourceColumnName} asc) WITH (PAD_INDEX  = OFF, STATISTICS_NORECOMPUTE  = OFF, IGNORE_DUP_KEY = OFF, ALLOW_ROW_LOCKS  = ON, ALLOW_PAGE_LOCKS  = ON) ON [PRIMARY]";
+                $"CONSTRAINT {item.Att_PrimaryKeyName} PRIMARY KEY ({item.Att_DataSourceColumnName})";
             return sql;
         }
         
@@ -262,6 +262,7 @@ from information_schema.columns c where c.table_name=lower({0}) and c.table_sche
             sets.Add($"{tableScheme.ListColumns[i].Att_DataSourceColumnName}=@value{i}");
             command.Parameters.Add(GetParameter($"@value{i}", model.GetValue(tableScheme.ListColumns[i].Att_Column), tableScheme.ListColumns[i] as DataColumnAttirbute));
         }
+        if (sets.Count == 0) return;//只有键列变化
         command.CommandText = $"update {tableScheme.Att_Name} set {string.Join(" , ", sets)} where {KeyWhere(model, tableScheme, command)}";
         DC.WriteLog(command.CommandText);
         command.ExecuteNonQuery();
@@ -346,7 +347,7 @@ from information_schema.columns c where c.table_name=lower({0}) and c.table_sche
         }
         // The parameter name comes from the index, so index 3 gives @value3. The SQL text must use
         // the same name.
-        NpgsqlParameter parameter = new NpgsqlParameter($"@value{index}", column.Att_DataType_PostgreSQL)
+        NpgsqlParameter parameter = new NpgsqlParameter($"@value{index}", TypeOf(column))
         {
             SourceColumn = column.Att_DataSourceColumnName,
             Value = value,
@@ -361,13 +362,6 @@ from information_schema.columns c where c.table_name=lower({0}) and c.table_sche
             // DateTime.MinValue counts as unset and is replaced with the current local time. A
             // value that is not a DateTime gives null from the as-cast and is left unchanged.
             if ((parameter.Value as DateTime?) == DateTime.MinValue) parameter.Value = DateTime.Now;
-        }
-        if (parameter.Value is DateTime)
-        {
-            // Date values are sent as text in yyyy-MM-dd HH:mm:ss form, so fractional seconds are
-            // dropped. For example, 12:30:45.678 is sent as "12:30:45". This step runs after the
-            // MinValue replacement above, so a replaced value is formatted too.
-            parameter.Value = $"{parameter.Value:yyyy-MM-dd HH:mm:ss}";
         }
         return parameter;
     }

@@ -45,7 +45,7 @@ namespace BaseLibrary.CDataContext.CSource
         {
             foreach (DataColumnAttirbute c in table.ListColumns.Where(c => (c as DataColumnAttirbute).IsPrimaryKey))
             {
-                return $"CONSTRAINT {c.Att_PrimaryKeyName} Primary key clustered({c.Att_DataSourceColumnName} asc) WITH (PAD_INDEX  = OFF, STATISTICS_NORECOMPUTE  = OFF, IGNORE_DUP_KEY = OFF, ALLOW_ROW_LOCKS  = ON, ALLOW_PAGE_LOCKS  = ON) ON [PRIMARY]";
+                return $"CONSTRAINT {c.Att_PrimaryKeyName} PRIMARY KEY ({c.Att_DataSourceColumnName})";
             }
             return "";
         }
@@ -147,52 +147,58 @@ namespace BaseLibrary.CDataContext.CSource
                             try { DC.RunSql($"drop table {tableNewName}"); } catch { }
                             var columns_fined = table.ListColumns.Where(c => c.Att_IsInDataBase).Select(c => c as DataColumnAttirbute).ToList();
                             CEntity data = System.Reflection.Assembly.GetAssembly(table.Type).CreateInstance(table.Type.FullName) as CEntity;
-                            foreach (var col_old in columns_Olds)
+                            // The rows are moved in one transaction, so a failed copy leaves the old table as it was.
+                            using (DBConn conn = DC.OpenConn())
+                            using (DBTransaction trans = new DBTransaction(conn.Conn))
                             {
-                                var col_old_fined = columns_fined.FirstOrDefault(c => c.Att_DataSourceColumnName.ToUpper() == string.Format("{0}", col_old["name"]).ToUpper());
-                                if (col_old_fined != null)
+                                foreach (var col_old in columns_Olds)
                                 {
-                                    if (!col_old_fined.Att_AlowNULL)
+                                    var col_old_fined = columns_fined.FirstOrDefault(c => c.Att_DataSourceColumnName.ToUpper() == string.Format("{0}", col_old["name"]).ToUpper());
+                                    if (col_old_fined != null)
                                     {
-                                        DC.RunSql(@"update ""main"".""" + table.Att_Name + @""" set """ + col_old_fined.Att_DataSourceColumnName + @"""={0} where """ + col_old_fined.Att_DataSourceColumnName + @""" is null ", data.GetValue(col_old_fined.Att_Column));
+                                        if (!col_old_fined.Att_AlowNULL)
+                                        {
+                                            trans.CreateRunCommandCreateCommand(@"update ""main"".""" + table.Att_Name + @""" set """ + col_old_fined.Att_DataSourceColumnName + @"""={0} where """ + col_old_fined.Att_DataSourceColumnName + @""" is null ", data.GetValue(col_old_fined.Att_Column));
+                                        }
                                     }
                                 }
-                            }
-                            DC.RunSql($"ALTER TABLE \"main\".\"{table.Att_Name}\" RENAME TO \"{tableNewName}\";");
+                                trans.CreateRunCommandCreateCommand($"ALTER TABLE \"main\".\"{table.Att_Name}\" RENAME TO \"{tableNewName}\";");
 
-                            var columns_creat = new Dictionary<string, string>();
-                            foreach (var col_fined in columns_fined)
-                            {
-                                columns_creat.Add(col_fined.Att_DataSourceColumnName, GetColumnSql(col_fined));
-                            }
-                            foreach (var col_old in columns_Olds)
-                            {
-                                var col_oldName = string.Format("{0}", col_old["name"]);
-                                if (string.IsNullOrWhiteSpace(columns_creat.Keys.FirstOrDefault(c => c.ToLower() == col_oldName.ToLower())))
+                                var columns_creat = new Dictionary<string, string>();
+                                foreach (var col_fined in columns_fined)
                                 {
-                                    columns_creat.Add(col_oldName, string.Format("\"{0}\" {1}", col_oldName, col_old["type"]));
+                                    columns_creat.Add(col_fined.Att_DataSourceColumnName, GetColumnSql(col_fined));
                                 }
+                                foreach (var col_old in columns_Olds)
+                                {
+                                    var col_oldName = string.Format("{0}", col_old["name"]);
+                                    if (string.IsNullOrWhiteSpace(columns_creat.Keys.FirstOrDefault(c => c.ToLower() == col_oldName.ToLower())))
+                                    {
+                                        columns_creat.Add(col_oldName, string.Format("\"{0}\" {1}", col_oldName, col_old["type"]));
+                                    }
+                                }
+                                sql_table = $"CREATE TABLE \"{table.Att_Name}\"({ string.Join(" , ", columns_creat.Select(c => c.Value).ToArray())});";
+                                trans.CreateRunCommandCreateCommand(sql_table);
+                                var ss = new List<string>();
+                                var ss1 = new List<string>();
+                                List<object> pkvalues = new List<object>();
+                                foreach (var c in columns_Olds.Select(c => $"\"{c["name"]}\""))
+                                {
+                                    ss.Add(c);
+                                    ss1.Add(c);
+                                }
+                                var data1 = System.Reflection.Assembly.GetAssembly(table.Type).CreateInstance(table.Type.FullName) as CEntity;
+                                int index = 0;
+                                foreach (var c in columns_fined.Where(c => !(columns_Olds.Select(d => $"{d["name"]}".ToLower()).Contains(c.Att_DataSourceColumnName.ToLower()))))
+                                {
+                                    ss.Add($"\"{c.Att_DataSourceColumnName}\"");
+                                    ss1.Add("{" + index.ToString() + "}");
+                                    pkvalues.Add(data1.GetValue(c.Att_Column));
+                                    index++;
+                                }
+                                trans.CreateRunCommandCreateCommand($"insert into \"main\".\"{table.Att_Name}\"({string.Join(",", ss.ToArray())}) select {string.Join(",", ss1.ToArray())} from \"{tableNewName}\";", pkvalues.ToArray());
+                                trans.Commit();
                             }
-                            sql_table = $"CREATE TABLE \"{table.Att_Name}\"({ string.Join(" , ", columns_creat.Select(c => c.Value).ToArray())});";
-                            DC.RunSql(sql_table);
-                            var ss = new List<string>();
-                            var ss1 = new List<string>();
-                            List<object> pkvalues = new List<object>();
-                            foreach (var c in columns_Olds.Select(c => $"\"{c["name"]}\""))
-                            {
-                                ss.Add(c);
-                                ss1.Add(c);
-                            }
-                            var data1 = System.Reflection.Assembly.GetAssembly(table.Type).CreateInstance(table.Type.FullName) as CEntity;
-                            int index = 0;
-                            foreach (var c in columns_fined.Where(c => !(columns_Olds.Select(d => $"{d["name"]}".ToLower()).Contains(c.Att_DataSourceColumnName.ToLower()))))
-                            {
-                                ss.Add($"\"{c.Att_DataSourceColumnName}\"");
-                                ss1.Add("{" + index.ToString() + "}");
-                                pkvalues.Add(data1.GetValue(c.Att_Column));
-                                index++;
-                            }
-                            DC.RunSql($"insert into \"main\".\"{table.Att_Name}\"({string.Join(",", ss.ToArray())}) select {string.Join(",", ss1.ToArray())} from \"{tableNewName}\";", pkvalues.ToArray());
                             DC.RunSql($"UPDATE \"sqlite_sequence\" SET seq = 1 WHERE name = '{table.Att_Name}';");
                             DC.RunSql($"drop table {tableNewName}");
                         }
@@ -358,6 +364,7 @@ from pragma_table_info({0}) p order by p.cid", tableName).ToArray();
                 wheres.Add($"{columnPK.Att_DataSourceColumnName}=@oldValue");
                 command.Parameters.Add(GetParameter($"@oldValue", entity.GetDefaultValue(columnPK.Att_Column), columnPK));
             }
+            if (sets.Count == 0) return;//只有键列变化
             command.CommandText = string.Format("update {0} set {1} where {2}", tableScheme.Att_Name, string.Join(" , ", sets.ToArray()), string.Join(" and ", wheres.ToArray()));
             command.ExecuteNonQuery();
             entity.SetStatu();
@@ -387,7 +394,7 @@ from pragma_table_info({0}) p order by p.cid", tableName).ToArray();
             var param = new Microsoft.Data.Sqlite.SqliteParameter(parameterName, column.Att_DataType_SQLite) { Value = value, IsNullable = column.Att_AlowNULL, DbType = dbtype };
             if (value == null)
                 param.Value = DBNull.Value;
-            else if (param.DbType == DbType.Date || param.DbType == DbType.DateTime || param.DbType == DbType.DateTime2)
+            else if (column.Att_DataType == DbType.Date || column.Att_DataType == DbType.DateTime || column.Att_DataType == DbType.DateTime2)
             {
                 if (param.Value as DateTime? == DateTime.MinValue)
                 {
@@ -406,7 +413,7 @@ from pragma_table_info({0}) p order by p.cid", tableName).ToArray();
             var param = new Microsoft.Data.Sqlite.SqliteParameter($"@value{index}", column.Att_DataType_SQLite) { SourceColumn = column.Att_DataSourceColumnName, Value = value, IsNullable = column.Att_AlowNULL };
             if (value == null)
                 param.Value = DBNull.Value;
-            else if (param.DbType == DbType.Date || param.DbType == DbType.DateTime || param.DbType == DbType.DateTime2)
+            else if (column.Att_DataType == DbType.Date || column.Att_DataType == DbType.DateTime || column.Att_DataType == DbType.DateTime2)
             {
                 if (param.Value as DateTime? == DateTime.MinValue)
                 {
@@ -425,7 +432,7 @@ from pragma_table_info({0}) p order by p.cid", tableName).ToArray();
             var columnIdentity = tableScheme.ListColumns.Select(c => (DataColumnAttirbute)c).FirstOrDefault(c => c.IsIdentity);
             if (columnIdentity == null)//当没有IDentity列时，用oldValue匹配where
             {
-                command.CommandText = sql + string.Join(" and ", tableScheme.ListColumns.Select(c =>
+                command.CommandText = sql + string.Join(" and ", tableScheme.ListColumns.Where(c => c.Att_IsInDataBase).Select(c =>
                 {
                     if (entity.GetDefaultValue(c.Att_Column) == null) return $"{c.Att_DataSourceColumnName} is null";
                     return $"{c.Att_DataSourceColumnName}=@value{tableScheme.ListColumns.IndexOf(c)}";
@@ -455,21 +462,24 @@ from pragma_table_info({0}) p order by p.cid", tableName).ToArray();
             {
                 using (var connection = new Microsoft.Data.Sqlite.SqliteConnection())
                 {
-                    //原始连接结点----------------------
-                    connection.ConnectionString = ConnectionChange(connectionString, "master");
+                    //SQLite的库即文件: 打开时创建, VACUUM写入库头
+                    connection.ConnectionString = string.IsNullOrWhiteSpace(fileName) ? connectionString : ConnectionChange(connectionString, fileName);
                     connection.Open();
                     using (var command = connection.CreateCommand())
 
                     {
-                        command.CommandText = $@"CREATE DATABASE {dataBase} ON  PRIMARY (Name=N'{dataBase}',FileName=N'{fileName}',size=3072KB,FILEGROWTH = 1024KB )
-                                                                log on (Name=N'{dataBase}',FileName=N'{logFileName}',size=1024KB,)";
+                        command.CommandText = "VACUUM";
                         command.ExecuteNonQuery();
                     }
                     connection.Close();
+                    return new Microsoft.Data.Sqlite.SqliteConnection(connection.ConnectionString);
                 }
-                return new Microsoft.Data.Sqlite.SqliteConnection(connectionString);
             }
-            catch { return null; }
+            catch (Exception ex)
+            {
+                DC?.WriteLog(ex.Message, MsgType.Error);
+                return null;
+            }
         }
         public void DropDataBase() { }
         public void ResizeDataBase() { }
