@@ -356,7 +356,7 @@ namespace BaseLibrary.CDataContext
             PropertyInfo[] properties = this.GetType().GetProperties();
             foreach (PropertyInfo p in properties)
             {
-                if (this.dir_baseValue.ContainsKey(p.Name))
+                if (this.dir_baseValue.ContainsKey(p.Name) && p.CanWrite)
                 {
                     p.SetValue(this, this.dir_baseValue[p.Name], null);
                 }
@@ -400,7 +400,7 @@ namespace BaseLibrary.CDataContext
             {
                 return false;
             }
-            return typeof(Table<CEntity>).IsSubclassOf(p.GetType());
+            return typeof(ITable).IsAssignableFrom(p.PropertyType);
         }
 
         /// <summary>

@@ -66,6 +66,10 @@ namespace BaseLibrary.CDataContext
         /// <param name="s_order"></param>
         public void Reader(Action<T> back, string s_where = null, string s_order = null)
         {
+            if (this.DC == null)
+            {
+                return;
+            }
             DataTableViewBaseAttribute schema = this.DC.GetSchema(typeof(T));
 
             if (schema != null)

@@ -151,9 +151,9 @@ namespace BaseLibrary.CDataContext
                         }
                         List<Type> Ts = new List<Type>();
                         Ts.Add(cType);
-                        // Walks up the base types until CEntity, which is left out. The null check
-                        // ends the loop for a type whose chain never reaches CEntity.
-                        while ((cType = cType.BaseType) != typeof(CEntity))
+                        // Walks up the base types until CViewEnitity, which is left out. The null
+                        // check ends the loop for a type whose chain never reaches CViewEnitity.
+                        while ((cType = cType.BaseType) != typeof(CViewEnitity))
                         {
                             if (cType == null)
                             {
@@ -166,9 +166,10 @@ namespace BaseLibrary.CDataContext
                         Ts.Reverse();
                         foreach (var xt in Ts)
                         {
-                            // Properties whose type name contains "EntitySet" are not columns. The
-                            // "select_sql" exclusion is case-sensitive.
-                            foreach (var prop in xt.GetProperties().Where((System.Reflection.PropertyInfo c) => c.PropertyType.Name.IndexOf("EntitySet") < 0).Where((c) => c.Name != "select_sql"))
+                            // Each type adds the properties it declares itself. Properties whose type
+                            // name contains "EntitySet" are not columns. The "select_sql" exclusion
+                            // is case-sensitive.
+                            foreach (var prop in xt.GetProperties().Where((System.Reflection.PropertyInfo c) => c.DeclaringType == xt && c.PropertyType.Name.IndexOf("EntitySet") < 0).Where((c) => c.Name != "select_sql"))
                             {
                                 DataColumnAttirbute col = new DataColumnAttirbute
                                 {

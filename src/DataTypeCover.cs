@@ -114,8 +114,8 @@ namespace BaseLibrary.CDataContext
         internal static SqliteType ToSQLiteType(this DbType dbType)
         {
             // SQLite storage classes: text for strings and all date and time kinds, blob for
-            // binary, Guid, Object and Xml, integer for booleans and whole numbers. Any DbType not
-            // listed falls to Blob.
+            // binary, Guid, Object and Xml, integer for booleans and whole numbers, real for
+            // decimal and floating point. Any DbType not listed falls to Blob.
             switch (dbType)
             {
                 case DbType.AnsiString:
@@ -144,6 +144,10 @@ namespace BaseLibrary.CDataContext
                 case DbType.UInt64:
                 case DbType.VarNumeric:
                     return SqliteType.Integer;
+                case DbType.Decimal:
+                case DbType.Double:
+                case DbType.Single:
+                    return SqliteType.Real;
 
                 default:
                     return SqliteType.Blob;

@@ -152,8 +152,9 @@ namespace BaseLibrary.CDataContext
             foreach (DataRow row in dt.Rows)
             {
                 T t = new T();
-                // DBNull cells are skipped, so the property keeps the value set by new T().
-                prlist.ForEach(p => { if (row[p.Name] != DBNull.Value) p.SetValue(t, row[p.Name], null); });
+                // DBNull cells are skipped, so the property keeps the value set by new T(); other
+                // values are converted to the property's type.
+                prlist.ForEach(p => { if (row[p.Name] != DBNull.Value) p.SetValue(t, Convert.ChangeType(row[p.Name], Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType), null); });
 
                 ts.Add(t);
             }
@@ -210,13 +211,18 @@ namespace BaseLibrary.CDataContext
                 obj = Activator.CreateInstance<T>();
                 foreach (DataColumn column in row.Table.Columns)
                 {
-                    // prop is null when no property has the column's name. That error, and any
-                    // failed assignment such as DBNull into a value-type property, is swallowed
-                    // and the column is skipped.
+                    // A value of another type is converted to the property's type. prop is null
+                    // when no property has the column's name. That error, and any failed
+                    // assignment such as DBNull into a value-type property, is swallowed and the
+                    // column is skipped.
                     System.Reflection.PropertyInfo prop = obj.GetType().GetProperty(column.ColumnName);
                     try
                     {
                         object value = row[column.ColumnName];
+                        if (value != DBNull.Value)
+                        {
+                            value = Convert.ChangeType(value, Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType);
+                        }
                         prop.SetValue(obj, value, null);
                     }
                     catch

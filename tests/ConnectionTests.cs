@@ -29,6 +29,14 @@ namespace BaseLibrary.CDataContext.Tests
             }
             var windows = new Conn { Provider = DbType.SqlServer, Connection = "Data Source=db1;Integrated Security=True" };
             Assert.True(windows.WindownsLogin);
+            var login = new Conn { Provider = DbType.SqlServer, Connection = "Data Source=db1;User ID=u;Password=p" };
+            Assert.Equal(new object[] { false, "u", "p" }, new object[] { login.WindownsLogin, login.LoginName, login.LoginPass });
+            var local = new Conn { Provider = DbType.Oracle, Connection = "Data Source=localhost/orcl;User ID=u;Password=p" };
+            Assert.Equal(new[] { "localhost", "orcl", "u" }, new[] { local.DataSource, local.DataName, local.LoginName });
+            var service = new Conn { Provider = DbType.Oracle, Connection = "Data Source=(DESCRIPTION=(ADDRESS=(PROTOCOL=TCP)(HOST=db1)(PORT=1521))(CONNECT_DATA=(SERVICE_NAME=pdb1)));User ID=u;Password=p" };
+            Assert.Equal(new[] { "db1", "pdb1", null }, new[] { service.DataSource, service.DataName, service.SID });
+            var alias = new Conn { Provider = DbType.Oracle, Connection = "Data Source=orcl;User ID=u;Password=p" };
+            Assert.Equal(new[] { "orcl", "u", "p" }, new[] { alias.DataSource, alias.LoginName, alias.LoginPass });
             var defaults = new Conn { Provider = DbType.MySql };
             Assert.Equal("Data Source=localhost;Database=information_schema;User ID=root;Password=;CharSet=utf8", defaults.Connection);
 

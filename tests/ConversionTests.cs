@@ -43,6 +43,11 @@ namespace BaseLibrary.CDataContext.Tests
             DataTable strings = ListHelper.ListToDataTable(items);
             Assert.Equal(new object[] { typeof(string), "1" }, new object[] { strings.Columns["Id"].DataType, strings.Rows[0]["Id"] });
             Assert.Empty(ListHelper.ListToDataTable(new List<Item>()).Columns);
+
+            var wide = new DataTable();
+            wide.Columns.Add("Id", typeof(long));
+            wide.Rows.Add(5L);
+            Assert.Equal(new[] { 5, 5 }, new[] { ListHelper.CreateItem<Item>(wide.Rows[0]).Id, wide.ToList<Item>()[0].Id });
         }
 
         [Fact]

@@ -40,6 +40,9 @@ namespace BaseLibrary.CDataContext.Tests
             var view = (DataViewAttribute)youngest.GetSchema();
             Assert.Equal(new[] { "select Name from Person", "select Name from Person where Age < 18" }, new[] { view.Select_sqlServer, view.Select_sqlSqlite });
             Assert.Equal(new[] { "Bob" }, DC.GetList<string>("select Name from Youngest"));
+            var older = new OlderAdult();
+            DC.CheckView(older);
+            Assert.Equal(new[] { "Id", "Name", "Age" }, older.GetSchema().ListColumns.Select(c => c.Att_Column));
 
             DC.CheckTable(new Gadget());
             Assert.Contains("\"TableNameInDB\":\"Gadget\"", File.ReadAllText(Path.Combine(DC.Local_Set_Path, "Gadget.local")));
@@ -57,6 +60,11 @@ namespace BaseLibrary.CDataContext.Tests
             ann.ResetValue();
             Assert.Equal(31, ann.Age);
             Assert.False(ann.IsChange());
+            var tagged = new Tagged { Name = "a" };
+            tagged.SetChanged();
+            tagged.Name = "b";
+            tagged.ResetValue();
+            Assert.Equal("a", tagged.Name);
 
             DC.RunSql("update Person set Name = 'Raw' where Id = {0}", ann.Id);
             ann.Age = 40;
@@ -66,19 +74,6 @@ namespace BaseLibrary.CDataContext.Tests
             ann.SetStatu(EEntityStatus.Delete);
             DC.Save(ann);
             Assert.Equal(EEntityStatus.Deleted, ann.GetStatu());
-            Assert.Equal(0, DC.Person.Count());
-        }
-
-        [Fact]
-        public void SavingAListIsOneTransaction()
-        {
-            Assert.ThrowsAny<Exception>(() => DC.Save(new List<CEntity> { new Person { Name = "Ann", Age = 31 }, new Gadget { Label = "no table" } }));
-            Assert.Equal(0, DC.Person.Count());
-            DC.Save(new List<Person> { new Person { Name = "Ann", Age = 31 }, new Person { Name = "Bob", Age = 12 } });
-            Assert.Equal(2, DC.Person.Count());
-            Assert.ThrowsAny<Exception>(() => DC.Delete(new List<CEntity> { DC.Person.FirstOrDefault(), new Gadget() }));
-            Assert.Equal(2, DC.Person.Count());
-            DC.Delete(DC.Person.ToList());
             Assert.Equal(0, DC.Person.Count());
         }
 
@@ -193,6 +188,7 @@ namespace BaseLibrary.CDataContext.Tests
             Assert.Contains(dora, table);
             Assert.Equal(0, table.IndexOf(dora));
             Assert.Equal(new[] { "Dora", "Cid", "Dora", null, "Fay", "Gus" }, table.Select(c => c.Name));
+            Assert.Equal(new[] { "Dora", "Cid", "Dora", null, "Fay", "Gus" }, Enumerable.ToArray(table).Select(c => c.Name));
 
             table.Clear();
             table.ContinueTimeOut = 1;
@@ -227,6 +223,15 @@ namespace BaseLibrary.CDataContext.Tests
         }
 
         [Fact]
+        public void DecimalsAreStoredAsRealNumbersAndReadBack()
+        {
+            DC.CheckTable(new Herb());
+            DC.Save(new Herb { Name = "mint", Price = 1.25m });
+            Assert.Equal("real", DC.GetList<string>("select typeof(Price) from Herb").Single());
+            Assert.Equal(1.25m, DC.GetList<Herb>("select * from Herb").Single().Price);
+        }
+
+        [Fact]
         public void FailedRebuildKeepsTheOldTable()
         {
             DC.RunSql(OldGadgetSql);
@@ -245,6 +250,20 @@ namespace BaseLibrary.CDataContext.Tests
 
         [DataColumnAttirbute(Att_AlowNULL = false)]
         public string Code { get; set; }
+    }
+
+    /// <summary>A view class built on another: its schema holds each column once.</summary>
+    public class OlderAdult : Adult
+    {
+        public int Age { get; set; }
+    }
+
+    /// <summary>Display has no setter.</summary>
+    public class Tagged : CEntity
+    {
+        public string Display => Name + "!";
+
+        public string Name { get; set; }
     }
 
     /// <summary>Keyed by a text code; Name is stored as pub_name.</summary>

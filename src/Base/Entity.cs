@@ -94,6 +94,9 @@ namespace BaseLibrary.CDataContext.Base
                         case TypeCode.Byte:
                             value = value.ToByte();
                             break;
+                        case TypeCode.Decimal:
+                            value = Convert.ToDecimal(value);
+                            break;
                         case TypeCode.DateTime:
                             // Values that cannot be converted become 1 January 2000.
                             value = value.ToDateTime(new DateTime(2000, 1, 1));
@@ -217,7 +220,7 @@ namespace BaseLibrary.CDataContext.Base
             {
                 DataTableViewBaseAttribute _atts = GetSchema();
                 //查询主键
-                DataColumnAttirbute _ColumnAttribute = _atts.ListColumns.Select(c => c as DataColumnAttirbute).FirstOrDefault(c => c.IsPrimaryKey);
+                DataColumnAttirbute _ColumnAttribute = _atts.ListColumns.OfType<DataColumnAttirbute>().FirstOrDefault(c => c.IsPrimaryKey);
                 if (_ColumnAttribute == null)
                 {
                     throw new Exception(_atts.Att_Name + "无主键,暂时不支持Reload");

@@ -169,8 +169,8 @@ namespace BaseLibrary.CDataContext.Base
 
         public void Add(T item)
         {
-            // Locks on the list object itself, so any code that replaces List_Values changes the
-            // lock target too.
+            // Locks on the list object itself; the refresh fills the same list, so the lock target
+            // stays the same.
             lock (List_Values)
             {
                 if (List_Values == null)
@@ -260,6 +260,10 @@ namespace BaseLibrary.CDataContext.Base
 #pragma warning disable CS0168 // 声明了变量，但从未使用过
         void ICollection<T>.CopyTo(T[] array, int arrayIndex)
         {
+            lock (List_Values)
+            {
+                List_Values.CopyTo(array, arrayIndex);
+            }
         }
 #pragma warning restore CS0168 // 声明了变量，但从未使用过
 
@@ -319,9 +323,10 @@ namespace BaseLibrary.CDataContext.Base
             {
                 ToTable();
             }
+            // A copy is enumerated, so a refresh or an add on another thread does not break it.
             lock (List_Values)
             {
-                return List_Values.GetEnumerator();
+                return List_Values.ToList().GetEnumerator();
             }
         }
 
@@ -346,12 +351,12 @@ namespace BaseLibrary.CDataContext.Base
         }
 
 
-        /// <summary>
-        /// Runs without the list lock, unlike the other mutators.
-        /// </summary>
         public void Insert(int index, T item)
         {
-            List_Values.Insert(index, item);
+            lock (List_Values)
+            {
+                List_Values.Insert(index, item);
+            }
             _readDateTime = DateTime.Now;
         }
 
@@ -483,7 +488,7 @@ namespace BaseLibrary.CDataContext.Base
 
         int ICollection<T>.Count
         {
-            get { return new Queryable<T>(DC, this).Count(); }
+            get { return Length; }
         }
 
         /// <summary>
@@ -527,7 +532,11 @@ namespace BaseLibrary.CDataContext.Base
                     }
                 }
             }
-            var list = List_Values.ToList();
+            List<T> list;
+            lock (List_Values)
+            {
+                list = List_Values.ToList();
+            }
             if (typeof(T).IsSubclassOf(typeof(CEntity)))
             {
                 list = list.Where(c => ((CEntity)(object)c).GetStatu() != EEntityStatus.Delete && ((CEntity)(object)c).GetStatu() != EEntityStatus.Deleted).ToList();
@@ -552,7 +561,8 @@ namespace BaseLibrary.CDataContext.Base
                         {
                             lock (List_Values)
                             {
-                                List_Values = ToList();
+                                List_Values.Clear();
+                                List_Values.AddRange(ToList());
                             }
                             _readDateTime = DateTime.Now;
                             beginRead = false;
@@ -592,7 +602,8 @@ namespace BaseLibrary.CDataContext.Base
                                         // Insert or Changed are kept and appended after the
                                         // reload, so unsaved edits survive a refresh.
                                         var ls = List_Values.Where(c => ((CEntity)(object)c).GetStatu() != EEntityStatus.None).ToList();
-                                        List_Values = array.ToList();
+                                        List_Values.Clear();
+                                        List_Values.AddRange(array);
                                         if (ls != null && ls.Count > 0)
                                         {
                                             List_Values.AddRange(ls);
@@ -600,7 +611,8 @@ namespace BaseLibrary.CDataContext.Base
                                     }
                                     else
                                     {
-                                        List_Values = array.ToList();
+                                        List_Values.Clear();
+                                        List_Values.AddRange(array);
                                     }
                                 }
 

@@ -181,9 +181,9 @@ namespace BaseLibrary.CDataContext.ConnectionSetting
                 {
                     DataSource = DataSource.Split('=')[1];
                 }
-                // A string with no Initial Catalog is taken as Windows login, and parsing stops
-                // before user, password and database are read.
-                if (_sl.Count(c => c.ToLower().IndexOf("initial catalog=") >= 0) == 0)
+                // A string with neither Initial Catalog nor User ID is taken as Windows login, and
+                // parsing stops before user, password and database are read.
+                if (_sl.Count(c => c.ToLower().IndexOf("initial catalog=") >= 0 || c.ToLower().IndexOf("user id=") == 0) == 0)
                 {
                     WindownsLogin = true;
                     LoginName = LoginPass = "";
@@ -263,31 +263,31 @@ namespace BaseLibrary.CDataContext.ConnectionSetting
                     {
                         _ss = _ss.Replace(" )", ")");
                     }
-                    if (_ss.Contains("host"))
+                    if (_ss.Contains("host="))
                     {
                         // Skips "host=" (five characters) and takes the text up to the next ")";
-                        // HOST and SID values come back lowercased.
-                        int _pNum = _ss.IndexOf("host") + 5;
+                        // HOST and SID values come back lowercased. A descriptor that names a
+                        // service instead of a SID gives the service as DataName.
+                        int _pNum = _ss.IndexOf("host=") + 5;
                         int _pNum1 = _ss.IndexOf(")", _pNum);
                         string _sDaaSource = _ss.Substring(_pNum, _pNum1 - _pNum);
-                        _pNum = _ss.IndexOf("sid") + 4;
+                        bool _isSid = _ss.Contains("sid=");
+                        _pNum = _isSid ? _ss.IndexOf("sid=") + 4 : _ss.IndexOf("service_name=") + 13;
                         _pNum1 = _ss.IndexOf(")", _pNum);
                         string _sSid = _ss.Substring(_pNum, _pNum1 - _pNum);
                         DataSource = _sDaaSource;
-                        SID = _sSid;
+                        if (_isSid) SID = _sSid; else DataName = _sSid;
                     }
                     else
                     {
                         DataSource = DataSource.Split('=')[1];
                         string[] _ssl = DataSource.Split('/');
-                        // Without a "/" only DataSource is kept, and user and password are not
-                        // parsed.
-                        if (_ssl.Length < 2)
+                        // Without a "/" (a TNS alias) only DataSource is kept from it.
+                        if (_ssl.Length >= 2)
                         {
-                            return;
+                            DataSource = _ssl[0];
+                            DataName = _ssl[1];
                         }
-                        DataSource = _ssl[0];
-                        DataName = _ssl[1];
                     }
 
                 }
