@@ -192,6 +192,19 @@ namespace BaseLibrary.CDataContext.Tests
         }
 
         [Fact]
+        public void SavingAListIsOneTransaction()
+        {
+            Assert.ThrowsAny<Exception>(() => DC.Save(new List<CEntity> { new Person { Name = "Ann", Age = 31 }, new Gadget { Label = "no table" } }));
+            Assert.Equal(0, DC.Person.Count());
+            DC.Save(new List<Person> { new Person { Name = "Ann", Age = 31 }, new Person { Name = "Bob", Age = 12 } });
+            Assert.Equal(2, DC.Person.Count());
+            Assert.ThrowsAny<Exception>(() => DC.Delete(new List<CEntity> { DC.Person.FirstOrDefault(), new Gadget() }));
+            Assert.Equal(2, DC.Person.Count());
+            DC.Delete(DC.Person.ToList());
+            Assert.Equal(0, DC.Person.Count());
+        }
+
+        [Fact]
         public void Job09_RawSqlTakesPlaceholdersAsParameters()
         {
             AddPeople();
