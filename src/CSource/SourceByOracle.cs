@@ -86,7 +86,7 @@ namespace BaseLibrary.CDataContext.CSource
         public string GetPrimaryKeySql(DataTableattirbute table)
         {
             foreach (DataColumnAttirbute pk in table.ListColumns.Where(c => (c as DataColumnAttirbute).IsPrimaryKey))
-                return $"CONSTRAINT {pk.Att_PrimaryKeyName} Primary key clustered({pk.Att_DataSourceColumnName} asc) WITH (PAD_INDEX  = OFF, STATISTICS_NORECOMPUTE  = OFF, IGNORE_DUP_KEY = OFF, ALLOW_ROW_LOCKS  = ON, ALLOW_PAGE_LOCKS  = ON) ON [PRIMARY]";
+                return $"CONSTRAINT {pk.Att_PrimaryKeyName} PRIMARY KEY ({pk.Att_DataSourceColumnName})";
             return "";
         }
         public void CheckTable(DataTableattirbute[] tables)
@@ -209,12 +209,6 @@ namespace BaseLibrary.CDataContext.CSource
                         }
                         else
                         {
-                            //序号自动增加时，判断数据库最大值
-                            if (column.IsIdentity && DC.GetList<int>("select count(*) from user_sequences where  sequence_name={0}", $"SQ_{df.Att_Name}".ToUpper()).FirstOrDefault() == 0)
-                            {
-                                long maxValue = Math.Max(1, DC.GetList<long>($"select max({column.Att_DataSourceColumnName}) from {df.Att_Name}").FirstOrDefault());
-                                DC.RunSql($"create sequence SQ_{df.Att_Name} minvalue {maxValue} maxvalue 9999999999999999999999999999 start with {maxValue} increment by 1 cache 20");
-                            }
                             //判断表字段是否需要修改
                             if (dbc_Source.ColumnDataType.ToLower() == "nvarchar2")//非UTF8编码，转换为字节
                                 dbc_Source.ColumnDataLength /= 2;
@@ -248,6 +242,12 @@ namespace BaseLibrary.CDataContext.CSource
                             {
                                 DC.RunSql($"ALTER table {df.Att_Name} MODIFY {column.Att_DataSourceColumnName} {(column.Att_AlowNULL ? " null " : " not null ")}");
                             }
+                        }
+                        //序号自动增加时，判断数据库最大值
+                        if (column.IsIdentity && DC.GetList<int>("select count(*) from user_sequences where  sequence_name={0}", $"SQ_{df.Att_Name}".ToUpper()).FirstOrDefault() == 0)
+                        {
+                            long maxValue = Math.Max(1, DC.GetList<long>($"select max({column.Att_DataSourceColumnName}) from {df.Att_Name}").FirstOrDefault());
+                            DC.RunSql($"create sequence SQ_{df.Att_Name} minvalue {maxValue} maxvalue 9999999999999999999999999999 start with {maxValue} increment by 1 cache 20");
                         }
                     }
                 }
@@ -521,9 +521,10 @@ where user_tab_columns.table_name={0}", tableName.ToUpper()).ToArray();     //�
             }
             catch (Exception ex)
             {
-                // A failed insert is logged, not rethrown. The entity status changes only after
+                // A failed insert is logged and rethrown. The entity status changes only after
                 // the insert succeeds.
                 this.DC.WriteLog(command.CommandText, ex.Message, isEx: true);
+                throw;
             }
         }
         public void Update<T>(T _entity, IDbCommand command)
@@ -598,6 +599,7 @@ where user_tab_columns.table_name={0}", tableName.ToUpper()).ToArray();     //�
                 command.Parameters.Add(this.GetParameter($"oldValue", entity.GetDefaultValue(pk.Att_Column), pk));
             }
 
+            if (valueList.Count == 0) return;//只有键列变化
             command.CommandText = $"update {tableScheme.Att_Name} set {string.Join(" , ", valueList.ToArray())} where {string.Join(" and ", onlyPKList.ToArray())}";
             try
             {
@@ -609,6 +611,7 @@ where user_tab_columns.table_name={0}", tableName.ToUpper()).ToArray();     //�
             catch (Exception ex)
             {
                 this.DC.WriteLog(command.CommandText, ex.Message, isEx: true);
+                throw;
             }
 
         }
@@ -658,9 +661,11 @@ where user_tab_columns.table_name={0}", tableName.ToUpper()).ToArray();     //�
             // clause.
             if (po == null)
             {
-                command.CommandText = command_prix_str + string.Join(" and ", tableScheme.ListColumns.Select(c => c.Att_DataSourceColumnName + "=:value" + tableScheme.ListColumns.IndexOf(c)));
+                command.CommandText = command_prix_str + string.Join(" and ", tableScheme.ListColumns.Where(c => c.Att_IsInDataBase).Select(c => c.Att_DataSourceColumnName + (entity.GetDefaultValue(c.Att_Column) == null ? " is null" : "=:value" + tableScheme.ListColumns.IndexOf(c))));
+                // Parameters bind by position, so only the compared columns get one, in order.
                 for (int i = 0; i < tableScheme.ListColumns.Count; i++)
-                    command.Parameters.Add(GetParameter("@value" + i, entity.GetDefaultValue(tableScheme.ListColumns[i].Att_Column), tableScheme.ListColumns[i] as DataColumnAttirbute));
+                    if (tableScheme.ListColumns[i].Att_IsInDataBase && entity.GetDefaultValue(tableScheme.ListColumns[i].Att_Column) != null)
+                        command.Parameters.Add(GetParameter("@value" + i, entity.GetDefaultValue(tableScheme.ListColumns[i].Att_Column), tableScheme.ListColumns[i] as DataColumnAttirbute));
             }
             else
             {
@@ -672,13 +677,14 @@ where user_tab_columns.table_name={0}", tableName.ToUpper()).ToArray();     //�
                 this.DC.WriteLog(command.CommandText, isShowTime: this.DC.IsDebug);
                 command.ExecuteNonQuery();
                 // The entity is marked Deleted only after the statement runs without error. A
-                // failure is only logged.
+                // failure is logged and rethrown.
                 entity.SetStatu(EEntityStatus.Deleted);
                 this.DC.WriteLog(command.CommandText + "完成", isShowTime: this.DC.IsDebug);
             }
             catch (Exception ex)
             {
                 this.DC.WriteLog(command.CommandText + ex.Message, isEx: true);
+                throw;
             }
         }
         public void Reload<T>(T _entity, IDbCommand command)

@@ -52,7 +52,7 @@ inner join sys.schemas on sys.schemas.schema_id=sys.tables.schema_id
 inner join sys.columns on sys.tables.object_id=sys.columns.object_id 
 left join sys.types on sys.columns.user_type_id=sys.types.user_type_id   
 left join sys.objects on sys.columns.default_object_id=sys.objects.object_id
-left join sys.indexes as sysIndexes_PK on sysIndexes_PK.object_id=sys.tables.object_id and sysIndexes_PK.index_id=sys.columns.column_id and sysIndexes_PK.is_primary_key=1
+left join sys.indexes as sysIndexes_PK on sysIndexes_PK.object_id=sys.tables.object_id and sysIndexes_PK.index_id in (select pk_columns.index_id from sys.index_columns as pk_columns where pk_columns.object_id=sys.tables.object_id and pk_columns.column_id=sys.columns.column_id) and sysIndexes_PK.is_primary_key=1
 left join sys.index_columns as index_columns on index_columns.object_id=sys.tables.object_id and index_columns.column_id=sys.columns.column_id
 left join sys.indexes as sysIndexes_IX on sysIndexes_IX.object_id=sys.tables.object_id and sysIndexes_IX.index_id=index_columns.index_id and sysIndexes_IX.is_primary_key<>1
 left join sys.default_constraints on sys.default_constraints.parent_object_id=sys.tables.object_id and sys.default_constraints.parent_column_id=sys.columns.column_id
@@ -170,7 +170,7 @@ where sys.tables.name={0} and sys.schemas.name={1} order by sys.columns.column_i
                 //删除临时默认值对象
                 foreach (var column_After in columns_After.Where(c => c.DefaultValue != null))
                 {
-                    if (table.ListColumns.Select(c => c as DataColumnAttirbute).Count(c => c.Att_Column == column_After.ColumnName && c.Att_DefaultValue_BySqlServer == column_After.DefaultValue) <= 0)
+                    if (table.ListColumns.Select(c => c as DataColumnAttirbute).Count(c => c.Att_DataSourceColumnName == column_After.ColumnName && c.Att_DefaultValue_BySqlServer == column_After.DefaultValue) <= 0)
                     {
                         try
                         {
@@ -196,7 +196,7 @@ where sys.tables.name={0} and sys.schemas.name={1} order by sys.columns.column_i
                     {
                         try
                         {
-                            DC.RunSql($"DROP INDEX {column_After.Indexes_Name} ON {table.Att_Name}");
+                            DC.RunSql($"DROP INDEX {column_After.Indexes_Name} ON {table.Schema}.{table.Att_Name}");
                         }
                         catch (Exception e)
                         {
@@ -217,7 +217,7 @@ where sys.tables.name={0} and sys.schemas.name={1} order by sys.columns.column_i
                     {
                         try
                         {
-                            DC.RunSql($"DROP INDEX {ix_Source.Indexes_Name} ON {table.Att_Name}");
+                            DC.RunSql($"DROP INDEX {ix_Source.Indexes_Name} ON {table.Schema}.{table.Att_Name}");
                         }
                         catch (Exception e)
                         {
@@ -257,7 +257,7 @@ where sys.tables.name={0} and sys.schemas.name={1} order by sys.columns.column_i
                                 DC.RunSql($"ALTER table {table.Schema}.{table.Att_Name} ADD {GetColumnSql(c, true, false)}");
                                 //获取创建对象的默认值
                                 object value = (Assembly.GetAssembly(table.Type).CreateInstance(table.Type.FullName) as CEntity).GetValue(c.Att_Column);
-                                DC.RunSql("Update " + table.Att_Name + " set " + c.Att_DataSourceColumnName + "={0}", value);
+                                DC.RunSql("Update " + table.Schema + "." + table.Att_Name + " set " + c.Att_DataSourceColumnName + "={0}", value);
                                 // isAdd false leaves out IDENTITY, which ALTER COLUMN cannot add.
                                 DC.RunSql($"ALTER table {table.Schema}.{table.Att_Name} ALTER column {GetColumnSql(c, false, true)}");
                             }
@@ -285,7 +285,7 @@ where sys.tables.name={0} and sys.schemas.name={1} order by sys.columns.column_i
                             {
                                 //获取创建对象的默认值
                                 object value = (Assembly.GetAssembly(table.Type).CreateInstance(table.Type.FullName) as CEntity).GetValue(c.Att_Column);
-                                DC.RunSql("Update " + table.Att_Name + " set " + c.Att_DataSourceColumnName + "={0} where "+c.Att_DataSourceColumnName+" is null", value);
+                                DC.RunSql("Update " + table.Schema + "." + table.Att_Name + " set " + c.Att_DataSourceColumnName + "={0} where "+c.Att_DataSourceColumnName+" is null", value);
                             }
 
                             //修改类型
@@ -341,7 +341,7 @@ where sys.tables.name={0} and sys.schemas.name={1} order by sys.columns.column_i
                 //增加新的默认值定义
                 foreach (DataColumnAttirbute column in table.ListColumns.Where(c => (c as DataColumnAttirbute).Att_DefaultValue_BySqlServer!=null && c.Att_IsInDataBase))
                 {
-                    if (columns_After.Count(c=>c.ColumnName==column.Att_Column&&c.DefaultValue==(column as DataColumnAttirbute).Att_DefaultValue_BySqlServer)==0)
+                    if (columns_After.Count(c=>c.ColumnName==column.Att_DataSourceColumnName&&c.DefaultValue==(column as DataColumnAttirbute).Att_DefaultValue_BySqlServer)==0)
                     {
                         try
                         {
@@ -693,9 +693,10 @@ DC.RunSql($@"sp_updateextendedproperty @name = N'MS_Description', @value = {{0}}
             DataColumnAttirbute identity = tableScheme.ListColumns.Select(c=>c as DataColumnAttirbute).FirstOrDefault(c=>c.IsIdentity);
             if(identity != null)
             {
-                // Runs in the same batch, so @@identity returns the value generated by this
-                // insert. That value is copied back onto the entity's identity property.
-                command.CommandText = command.CommandText + " select @__identity=@@identity";
+                // Runs in the same batch, so SCOPE_IDENTITY() returns the value generated by this
+                // insert, not one a trigger generated. That value is copied back onto the entity's
+                // identity property.
+                command.CommandText = command.CommandText + " select @__identity=SCOPE_IDENTITY()";
                 command.Parameters.Add(new SqlParameter("@__identity",SqlDbType.BigInt) { Direction = ParameterDirection.Output ,DbType=identity.Att_DataType});
             }
             try
@@ -708,12 +709,13 @@ DC.RunSql($@"sp_updateextendedproperty @name = N'MS_Description', @value = {{0}}
                     entity.SetValue(identity.Att_Column, value);
                 }
                 // Only a successful execute marks the entity unchanged. On failure the error is
-                // logged and the status stays as it was.
+                // logged and rethrown, and the status stays as it was.
                 entity.SetStatu(EEntityStatus.None);
             }
             catch (Exception ex)
             {
                 DC.WriteLog(command.CommandText,ex.Message,EAFLog.MsgType.Error,true,false);
+                throw;
             }
         }
 
@@ -794,6 +796,7 @@ DC.RunSql($@"sp_updateextendedproperty @name = N'MS_Description', @value = {{0}}
                 command.Parameters.Add(GetParameter("@oldValue", entity.GetDefaultValue(pk.Att_Column),pk));
             }
 
+            if (list.Count == 0) return;//只有键列变化
             command.CommandText = string.Format("update {0} set {1} where {2}", tableScheme.Att_Name, string.Join(" , ", list.ToArray()), string.Join(" and ",list_Where.ToArray()));
             try
             {
@@ -804,6 +807,7 @@ DC.RunSql($@"sp_updateextendedproperty @name = N'MS_Description', @value = {{0}}
             catch (Exception ex)
             {
                 DC.WriteLog(command.CommandText, ex.Message, EAFLog.MsgType.Error, true, false);
+                throw;
             }
         }
 
@@ -822,7 +826,7 @@ DC.RunSql($@"sp_updateextendedproperty @name = N'MS_Description', @value = {{0}}
             if (pk == null)
             {
                 //如果自增列为空，就用全字段匹配方式
-                command.CommandText = deleteSql + string.Join(" and ", tableScheme.ListColumns.Select(c => c.Att_DataSourceColumnName + "=@value" + tableScheme.ListColumns.IndexOf(c).ToString()));
+                command.CommandText = deleteSql + string.Join(" and ", tableScheme.ListColumns.Where(c => c.Att_IsInDataBase).Select(c => c.Att_DataSourceColumnName + ((entity.GetDefaultValue(c.Att_Column) ?? entity.GetValue(c.Att_Column)) == null ? " is null" : "=@value" + tableScheme.ListColumns.IndexOf(c).ToString())));
 
                 for(int i = 0; i < tableScheme.ListColumns.Count; i++)
                 {
@@ -832,7 +836,7 @@ DC.RunSql($@"sp_updateextendedproperty @name = N'MS_Description', @value = {{0}}
                     {
                         value = entity.GetValue(tableScheme.ListColumns[i].Att_Column);
                     }
-                    command.Parameters.Add(new SqlParameter("@value"+i,value));
+                    command.Parameters.Add(new SqlParameter("@value"+i,value ?? DBNull.Value));
                 }
             }
             else
@@ -857,6 +861,7 @@ DC.RunSql($@"sp_updateextendedproperty @name = N'MS_Description', @value = {{0}}
             catch (Exception ex)
             {
                 DC.WriteLog(command.CommandText, ex.Message, EAFLog.MsgType.Error, true, false);
+                throw;
             }
         }
 
@@ -906,6 +911,7 @@ DC.RunSql($@"sp_updateextendedproperty @name = N'MS_Description', @value = {{0}}
 
 
             //创建数据库之前需要在虚拟库中切换数据库
+            bool isSuc = true;
             var lists = DC.GetList<CSYS_BackFile_Headeronly>("restore  headeronly from  disk={0}", backFilePath).ToArray();
             foreach(var info in lists)
             {
@@ -924,7 +930,7 @@ DC.RunSql($@"sp_updateextendedproperty @name = N'MS_Description', @value = {{0}}
                         // default of 30 seconds.
                         command.CommandTimeout = 0;
                         //杀掉所有连接
-                        this.KillConnection();
+                        this.KillConnection(newDataBase);
                         
                         try
                         {
@@ -951,6 +957,7 @@ DC.RunSql($@"sp_updateextendedproperty @name = N'MS_Description', @value = {{0}}
                         catch (Exception e)
                         {
                             DC.WriteLog(command.CommandText, e.Message, EAFLog.MsgType.Error, true, false);
+                            isSuc = false;
                         }
 
                         command.Parameters.Clear();
@@ -970,7 +977,7 @@ DC.RunSql($@"sp_updateextendedproperty @name = N'MS_Description', @value = {{0}}
                     }
                 }
             }
-            return true;
+            return isSuc;
         }
 
         /// <summary>
@@ -1033,13 +1040,13 @@ DC.RunSql($@"sp_updateextendedproperty @name = N'MS_Description', @value = {{0}}
             }
         }
         /// <summary>
-        /// Kills every session attached to the current database, working from master. The session
-        /// ids are read in full before any kill, because the reader must be closed before the
-        /// command can run again. A failed kill is logged, and the rest go on.
+        /// Kills every session attached to the given database, by default the current one, working
+        /// from master. The session ids are read in full before any kill, because the reader must
+        /// be closed before the command can run again. A failed kill is logged, and the rest go on.
         /// </summary>
-        public void KillConnection()
+        public void KillConnection(string database = null)
         {
-            string database = DC.Conn.Ado.Connection.Database;
+            database = database ?? DC.Conn.Ado.Connection.Database;
             using (SqlConnection conn = new SqlConnection())
             {
                 conn.ConnectionString = this.ConnectionChange(DC.connConfig.ConnectionString, "master");
@@ -1136,12 +1143,11 @@ DC.RunSql($@"sp_updateextendedproperty @name = N'MS_Description', @value = {{0}}
 
         /// <summary>
         /// Reads names and types from the compatibility views for user tables ('u') or views ('v')
-        /// with the given name. Joining on xtype can return a column once per type sharing that
-        /// xtype.
+        /// with the given name. Joining on xusertype gives each column once, under its own type.
         /// </summary>
         public List<Dictionary<string, object>> GetViewColumns(string ViewName)
         {
-            return DC.GetList("Select c.name As ColumnsName , t.name As ColumnsType From SysObjects As o , SysColumns As c , SysTypes As t Where o.type in ('u','v') And o.id = c.id And c.xtype = t.xtype And o.Name = {0}", ViewName);
+            return DC.GetList("Select c.name As ColumnsName , t.name As ColumnsType From SysObjects As o , SysColumns As c , SysTypes As t Where o.type in ('u','v') And o.id = c.id And c.xusertype = t.xusertype And o.Name = {0}", ViewName);
         }
 
         public string[] GetViews()
