@@ -32,7 +32,7 @@ namespace BaseLibrary.CDataContext.Tests
         {
             AddPeople();
             var born = new DateTime(2001, 2, 3, 4, 5, 6, 789);
-            var column = (DataColumnAttirbute)new Person().GetSchema().ListColumns.Single(c => c.Att_Column == "Born");
+            var column = (DataColumnAttirbute)DC.Person.GetSchema().ListColumns.Single(c => c.Att_Column == "Born");
             using (DBConn conn = DC.OpenConn())
             using (IDbCommand cmd = conn.CreateCommand("update Person set Born = @value0 where Name = 'Bob'", new[] { DC.GetParameter(0, born, column) }))
             {
