@@ -422,7 +422,11 @@ from information_schema.columns c where c.table_name=lower({0}) and c.table_sche
             }
             return new NpgsqlConnection(ConnectionChange(connectionString, dataBase));
         }
-        catch { return null; }
+        catch (Exception ex)
+        {
+            DC?.WriteLog(ex.Message, BaseLibrary.ClassLibrary.EAFLog.MsgType.Error);
+            return null;
+        }
     }
 
     /// <summary>
