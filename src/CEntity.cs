@@ -17,7 +17,7 @@ namespace BaseLibrary.CDataContext
     {
         public override DataTableViewBaseAttribute GetSchema()
         {
-            DataTableViewBaseAttribute dterm = null;
+            DataTableViewBaseAttribute schema = null;
 
             Type type = this.GetType();
 
@@ -30,7 +30,7 @@ namespace BaseLibrary.CDataContext
 
             lock (this.DC.dic_Schema)
             {
-                if (!this.DC.dic_Schema.TryGetValue(dicKey, out dterm))
+                if (!this.DC.dic_Schema.TryGetValue(dicKey, out schema))
                 {
                     LocalTable localTable = this.Local_Att_Get(type.Name);
 
@@ -336,14 +336,14 @@ namespace BaseLibrary.CDataContext
 
                     dataTableattirbute.ListColumns = dataTableattirbute.ListColumns.OrderBy(c => c.ColumnIndex).ToList();
 
-                    dterm = dataTableattirbute;
-                    this.DC.dic_Schema.Add(dicKey, dterm);
+                    schema = dataTableattirbute;
+                    this.DC.dic_Schema.Add(dicKey, schema);
                     localTable.localColumns = dataTableattirbute.ListColumns.Select(c => new LocalColumn() { ColumnName = c.Att_Column, ColumnNameInDB = c.Att_DataSourceColumnName }).ToArray();
                     this.Local_Att_Set(this.GetType().Name, localTable);
                 }
             }
 
-            return dterm;
+            return schema;
 
         }
 

@@ -53,24 +53,24 @@ namespace BaseLibrary.CDataContext
         /// </summary>
         public override DataTableViewBaseAttribute GetSchema()
         {
-            DataTableViewBaseAttribute xxx = null;
-            var cType = GetType();
-            var fn = cType.FullName;
+            DataTableViewBaseAttribute schema = null;
+            var type = GetType();
+            var dicKey = type.FullName;
             if (DC != null)
             {
                 // The lookup, build and Add all run under one lock, so two threads cannot both
                 // miss the cache and then call Add with the same key.
                 lock (DC.dic_Schema)
                 {
-                    if (!DC.dic_Schema.TryGetValue(fn, out xxx))
+                    if (!DC.dic_Schema.TryGetValue(dicKey, out schema))
                     {
                         // The local override is read before the attributes are applied, but it is
                         // only used after them, so its table name and schema win over any
                         // DataViewAttribute.
-                        var lt = Local_Att_Get(cType.Name);
-                        DataViewAttribute tmp = new DataViewAttribute
+                        var localTable = Local_Att_Get(type.Name);
+                        DataViewAttribute dataViewAttribute = new DataViewAttribute
                         {
-                            Att_Name = cType.Name,
+                            Att_Name = type.Name,
                             Att_IsInDataBase = true,
                             Select_sql = Select_Sql(),
                             Select_sqlSqlite = Select_SqlSqlite(),
@@ -81,15 +81,15 @@ namespace BaseLibrary.CDataContext
                         // If several DataViewAttribute instances are present, each one overwrites
                         // the earlier values, so the last one enumerated decides the name, index
                         // and flags.
-                        var datTableAtt = cType.GetCustomAttributes(true).Where((object c) => c is DataViewAttribute).Select((object c) => c as DataViewAttribute);
-                        foreach (DataViewAttribute att in datTableAtt)
+                        var viewAtts = type.GetCustomAttributes(true).Where(c => c is DataViewAttribute).Select(c => c as DataViewAttribute);
+                        foreach (DataViewAttribute att in viewAtts)
                         {
                             if (!string.IsNullOrWhiteSpace(att.Att_Name))
                             {
-                                tmp.Att_Name = att.Att_Name;
+                                dataViewAttribute.Att_Name = att.Att_Name;
                             }
-                            tmp.ViewIndex = att.ViewIndex;
-                            tmp.Att_IsInDataBase = att.Att_IsInDataBase;
+                            dataViewAttribute.ViewIndex = att.ViewIndex;
+                            dataViewAttribute.Att_IsInDataBase = att.Att_IsInDataBase;
                             
                             // 初始化多数据库SQL
                             if (string.IsNullOrWhiteSpace(att.Select_sqlSqlite))
@@ -112,64 +112,64 @@ namespace BaseLibrary.CDataContext
                             // 应用到tmp
                             if (!string.IsNullOrWhiteSpace(att.Select_sqlSqlite))
                             {
-                                tmp.Select_sqlSqlite = att.Select_sqlSqlite;
+                                dataViewAttribute.Select_sqlSqlite = att.Select_sqlSqlite;
                             }
                             if (!string.IsNullOrWhiteSpace(att.Select_sqlOracle))
                             {
-                                tmp.Select_sqlOracle = att.Select_sqlOracle;
+                                dataViewAttribute.Select_sqlOracle = att.Select_sqlOracle;
                             }
                             if (!string.IsNullOrWhiteSpace(att.Select_sqlServer))
                             {
-                                tmp.Select_sqlServer = att.Select_sqlServer;
+                                dataViewAttribute.Select_sqlServer = att.Select_sqlServer;
                             }
                             if (!string.IsNullOrWhiteSpace(att.Select_sqlMySql))
                             {
-                                tmp.Select_sqlMySql = att.Select_sqlMySql;
+                                dataViewAttribute.Select_sqlMySql = att.Select_sqlMySql;
                             }
                         }
                         // When there is no local override, one is created from the resolved name
                         // and schema, so the column mapping stored at the end always has a record
                         // to go into.
-                        if (lt == null)
+                        if (localTable == null)
                         {
-                            lt = new LocalTable
+                            localTable = new LocalTable
                             {
-                                TableNameInDB = tmp.Att_Name,
-                                TableSchema = tmp.Schema
+                                TableNameInDB = dataViewAttribute.Att_Name,
+                                TableSchema = dataViewAttribute.Schema
                             };
                         }
                         else
                         {
-                            if (!string.IsNullOrWhiteSpace(lt.TableNameInDB))
+                            if (!string.IsNullOrWhiteSpace(localTable.TableNameInDB))
                             {
-                                tmp.Att_Name = lt.TableNameInDB;
+                                dataViewAttribute.Att_Name = localTable.TableNameInDB;
                             }
-                            if (!string.IsNullOrWhiteSpace(lt.TableSchema))
+                            if (!string.IsNullOrWhiteSpace(localTable.TableSchema))
                             {
-                                tmp.Schema = lt.TableSchema;
+                                dataViewAttribute.Schema = localTable.TableSchema;
                             }
                         }
-                        List<Type> Ts = new List<Type>();
-                        Ts.Add(cType);
+                        List<Type> types = new List<Type>();
+                        types.Add(type);
                         // Walks up the base types until CViewEnitity, which is left out. The null
                         // check ends the loop for a type whose chain never reaches CViewEnitity.
-                        while ((cType = cType.BaseType) != typeof(CViewEnitity))
+                        while ((type = type.BaseType) != typeof(CViewEnitity))
                         {
-                            if (cType == null)
+                            if (type == null)
                             {
                                 break;
                             }
-                            Ts.Add(cType);
+                            types.Add(type);
                         }
                         // Reversed so the columns of the most basic type are added first and the
                         // concrete type's columns come last.
-                        Ts.Reverse();
-                        foreach (var xt in Ts)
+                        types.Reverse();
+                        foreach (var propertiesType in types)
                         {
                             // Each type adds the properties it declares itself. Properties whose type
                             // name contains "EntitySet" are not columns. The "select_sql" exclusion
                             // is case-sensitive.
-                            foreach (var prop in xt.GetProperties().Where((System.Reflection.PropertyInfo c) => c.DeclaringType == xt && c.PropertyType.Name.IndexOf("EntitySet") < 0).Where((c) => c.Name != "select_sql"))
+                            foreach (var prop in propertiesType.GetProperties().Where(c => c.DeclaringType == propertiesType && c.PropertyType.Name.IndexOf("EntitySet") < 0).Where(c => c.Name != "select_sql"))
                             {
                                 DataColumnAttirbute col = new DataColumnAttirbute
                                 {
@@ -178,50 +178,50 @@ namespace BaseLibrary.CDataContext
                                     Att_Column = prop.Name,
                                     Att_IsInDataBase = true
                                 };
-                                var attr4 = prop.GetCustomAttributes(true).Where((object c) => c is DataViewColumnAttirbute).Select((object c) => c as DataViewColumnAttirbute);
-                                foreach (DataViewColumnAttirbute a4 in attr4)
+                                var columnAtts = prop.GetCustomAttributes(true).Where(c => c is DataViewColumnAttirbute).Select(c => c as DataViewColumnAttirbute);
+                                foreach (DataViewColumnAttirbute att in columnAtts)
                                 {
                                     // With no DataViewColumnAttirbute, the column keeps its
                                     // defaults: the property name as both names, the type mapped
                                     // from the CLR type, and in-database set to true.
                                     col.Att_Column = prop.Name;
-                                    if (!string.IsNullOrWhiteSpace(a4.Att_DataSourceColumnName))
+                                    if (!string.IsNullOrWhiteSpace(att.Att_DataSourceColumnName))
                                     {
-                                        col.Att_DataSourceColumnName = a4.Att_DataSourceColumnName;
+                                        col.Att_DataSourceColumnName = att.Att_DataSourceColumnName;
                                     }
                                     // DbType.String is treated as "not set", so the type mapped
                                     // from the property is used instead. For example, an int
                                     // property marked only with a column name keeps the int
                                     // mapping rather than becoming String.
-                                    if (a4.Att_DataType == DbType.String)
+                                    if (att.Att_DataType == DbType.String)
                                     {
-                                        a4.Att_DataType = col.Att_DataType;
+                                        att.Att_DataType = col.Att_DataType;
                                     }
-                                    col.Att_DataType = a4.Att_DataType;
-                                    col.Att_IsInDataBase = a4.Att_IsInDataBase;
-                                    col.Att_ValueFormat = a4.Att_ValueFormat;
-                                    col.IsPrimaryKey = a4.IsPrimaryKey;
+                                    col.Att_DataType = att.Att_DataType;
+                                    col.Att_IsInDataBase = att.Att_IsInDataBase;
+                                    col.Att_ValueFormat = att.Att_ValueFormat;
+                                    col.IsPrimaryKey = att.IsPrimaryKey;
                                 }
-                                tmp.ListColumns.Add(col);
+                                dataViewAttribute.ListColumns.Add(col);
                             }
                         }
-                        xxx = tmp;
+                        schema = dataViewAttribute;
                         // The entry is added only after every column has been built, so other
                         // callers never see a partly filled schema.
-                        DC.dic_Schema.Add(fn, xxx);
+                        DC.dic_Schema.Add(dicKey, schema);
                         // The column mapping is written back under the short type name, while the
                         // cache key above is the full name.
-                        lt.localColumns = tmp.ListColumns.Select((ColumnAttribute c) => new LocalColumn
+                        localTable.localColumns = dataViewAttribute.ListColumns.Select(c => new LocalColumn
                         {
                             ColumnName = c.Att_Column,
                             ColumnNameInDB = c.Att_DataSourceColumnName
                         }).ToArray();
-                        Local_Att_Set(GetType().Name, lt);
+                        Local_Att_Set(GetType().Name, localTable);
                     }
                 }
             }
 
-            return xxx;
+            return schema;
         }
     }
 }
