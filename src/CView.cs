@@ -9,8 +9,6 @@ namespace BaseLibrary.CDataContext
 
     public class CView<T> : View<T>, IView where T : Entity, new()
     {
-        private Queryable<T> query = new Queryable<T>();
-
         public CView()
         {
 

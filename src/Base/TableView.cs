@@ -31,8 +31,7 @@ namespace BaseLibrary.CDataContext.Base
         {
             get
             {
-                DataTableViewBaseAttribute dataTableViewBaseAttribute = GetSchema();
-                return dataTableViewBaseAttribute?.Att_Name;
+                return GetSchema()?.Att_Name;
             }
         }
 
@@ -40,7 +39,7 @@ namespace BaseLibrary.CDataContext.Base
         /// MinValue marks the cache as never loaded; ToTable and Clear both test or set it.
         /// </summary>
         protected DateTime _readDateTime = DateTime.MinValue;
-        readonly CTimer timer_Catche = new CTimer() { Interval = 1000 };
+        readonly CTimer timer_Cache = new CTimer() { Interval = 1000 };
         bool beginRead = true;
 
         /// <summary>
@@ -157,9 +156,7 @@ namespace BaseLibrary.CDataContext.Base
         /// <returns></returns>
         public virtual int Count(Expression<Func<T, bool>> lambdaWhere = null)
         {
-            var quer = new Queryable<T>(DC, this);
-            int a = quer.Count(lambdaWhere);
-            return a;
+            return new Queryable<T>(DC, this).Count(lambdaWhere);
         }
 
         public bool IsReadOnly
@@ -257,7 +254,6 @@ namespace BaseLibrary.CDataContext.Base
             }
             return exist;
         }
-#pragma warning disable CS0168 // 声明了变量，但从未使用过
         void ICollection<T>.CopyTo(T[] array, int arrayIndex)
         {
             lock (List_Values)
@@ -265,7 +261,6 @@ namespace BaseLibrary.CDataContext.Base
                 List_Values.CopyTo(array, arrayIndex);
             }
         }
-#pragma warning restore CS0168 // 声明了变量，但从未使用过
 
         public static CTable<T> Create()
         {
@@ -283,8 +278,8 @@ namespace BaseLibrary.CDataContext.Base
             object dc = view.GetValue(this);
             FieldInfo viewField = dc.GetType().GetField(type.Name);
             object obj = viewField.GetValue(dc);
-            var o = obj.GetType().GetGenericArguments().FirstOrDefault();
-            T item = CPublic.CreateInstance<T>(o);
+            var entityType = obj.GetType().GetGenericArguments().FirstOrDefault();
+            T item = CPublic.CreateInstance<T>(entityType);
             item.DC = DC;
             return item;
         }
@@ -441,16 +436,16 @@ namespace BaseLibrary.CDataContext.Base
 
         public bool Remove(T item)
         {
-            bool retu = true;
+            bool removed = true;
 
             lock (List_Values)
             {
                 if (List_Values != null)
                 {
-                    retu = List_Values.Remove(item);
+                    removed = List_Values.Remove(item);
                 }
             }
-            return retu;
+            return removed;
         }
 
 
@@ -527,8 +522,8 @@ namespace BaseLibrary.CDataContext.Base
                     {
                         // Seconds are turned into the timer's unit; for example, 30 gives an
                         // interval of 30000.
-                        timer_Catche.Interval = ContinueTimeOut * 1000;
-                        timer_Catche.Start(CacheRefresh);
+                        timer_Cache.Interval = ContinueTimeOut * 1000;
+                        timer_Cache.Start(CacheRefresh);
                     }
                 }
             }
@@ -539,7 +534,7 @@ namespace BaseLibrary.CDataContext.Base
             }
             if (typeof(T).IsSubclassOf(typeof(CEntity)))
             {
-                list = list.Where(c => ((CEntity)(object)c).GetStatu() != EEntityStatus.Delete && ((CEntity)(object)c).GetStatu() != EEntityStatus.Deleted).ToList();
+                list = list.Where(c => (c as CEntity).GetStatu() != EEntityStatus.Delete && (c as CEntity).GetStatu() != EEntityStatus.Deleted).ToList();
             }
             return list;
         }
@@ -589,11 +584,10 @@ namespace BaseLibrary.CDataContext.Base
                             {
                                 return;
                             }
-                            obj.GetType().GetMethod("ToArray");
-                            var o = obj.GetType().GetMethod("ToArray").Invoke(obj, null);
-                            if (o != null)
+                            var rows = obj.GetType().GetMethod("ToArray").Invoke(obj, null);
+                            if (rows != null)
                             {
-                                var array = o as IEnumerable<T>;
+                                var array = rows as IEnumerable<T>;
                                 lock (List_Values)
                                 {
                                     if (this is ITable)
@@ -601,12 +595,12 @@ namespace BaseLibrary.CDataContext.Base
                                         // For tables, rows with pending local status such as
                                         // Insert or Changed are kept and appended after the
                                         // reload, so unsaved edits survive a refresh.
-                                        var ls = List_Values.Where(c => ((CEntity)(object)c).GetStatu() != EEntityStatus.None).ToList();
+                                        var pending = List_Values.Where(c => ((CEntity)(object)c).GetStatu() != EEntityStatus.None).ToList();
                                         List_Values.Clear();
                                         List_Values.AddRange(array);
-                                        if (ls != null && ls.Count > 0)
+                                        if (pending != null && pending.Count > 0)
                                         {
-                                            List_Values.AddRange(ls);
+                                            List_Values.AddRange(pending);
                                         }
                                     }
                                     else
@@ -628,12 +622,10 @@ namespace BaseLibrary.CDataContext.Base
             }
         }
 
-#pragma warning disable CS0168 // 声明了变量，但从未使用过
         IEnumerator IEnumerable.GetEnumerator()
         {
             return GetEnumerator();
 
         }
-#pragma warning restore CS0168 // 声明了变量，但从未使用过
     }
 }
