@@ -150,23 +150,23 @@ namespace BaseLibrary.CDataContext.Base
             }
             // Copies only database columns that exist as properties on both records; identity
             // columns are skipped unless asked for.
-            foreach (ColumnAttribute _DataColumnAttirbute in GetSchema().ListColumns)
+            foreach (ColumnAttribute column in GetSchema().ListColumns)
             {
-                if (!_DataColumnAttirbute.Att_IsInDataBase)
+                if (!column.Att_IsInDataBase)
                 {
                     continue;
                 }
                 // Read-only columns are copied only while the target still has its initial values.
-                if (_DataColumnAttirbute is DataColumnAttirbute && 
-                    ((!IsInitialValue && ( _DataColumnAttirbute as DataColumnAttirbute).Att_ReadOnly)||(!copy_AutoIncrement &&( _DataColumnAttirbute as DataColumnAttirbute).IsIdentity)))
+                if (column is DataColumnAttirbute && 
+                    ((!IsInitialValue && ( column as DataColumnAttirbute).Att_ReadOnly)||(!copy_AutoIncrement &&( column as DataColumnAttirbute).IsIdentity)))
                 {
                     continue;
                 }
-                if (this.GetType().GetProperty(_DataColumnAttirbute.Att_Column) == null || entity.GetType().GetProperty(_DataColumnAttirbute.Att_Column) == null)
+                if (this.GetType().GetProperty(column.Att_Column) == null || entity.GetType().GetProperty(column.Att_Column) == null)
                 {
                     continue;
                 }
-                this.SetValue(_DataColumnAttirbute.Att_Column, entity.GetValue(_DataColumnAttirbute.Att_Column));
+                this.SetValue(column.Att_Column, entity.GetValue(column.Att_Column));
             }
             IsInitialValue = false;
         }
@@ -181,22 +181,22 @@ namespace BaseLibrary.CDataContext.Base
             {
                 entity.DC = DC;
             }
-            foreach (ColumnAttribute _DataColumnAttirbute in GetSchema().ListColumns)
+            foreach (ColumnAttribute column in GetSchema().ListColumns)
             {
-                if (!_DataColumnAttirbute.Att_IsInDataBase)
+                if (!column.Att_IsInDataBase)
                 {
                     continue;
                 }
-                if (_DataColumnAttirbute is DataColumnAttirbute &&
-                    ((!entity.IsInitialValue && (_DataColumnAttirbute as DataColumnAttirbute).Att_ReadOnly) || (!copy_AutoIncrement && (_DataColumnAttirbute as DataColumnAttirbute).IsIdentity)))
+                if (column is DataColumnAttirbute &&
+                    ((!entity.IsInitialValue && (column as DataColumnAttirbute).Att_ReadOnly) || (!copy_AutoIncrement && (column as DataColumnAttirbute).IsIdentity)))
                 {
                     continue;
                 }
-                if (this.GetType().GetProperty(_DataColumnAttirbute.Att_Column) == null || entity.GetType().GetProperty(_DataColumnAttirbute.Att_Column) == null)
+                if (this.GetType().GetProperty(column.Att_Column) == null || entity.GetType().GetProperty(column.Att_Column) == null)
                 {
                     continue;
                 }
-                entity.SetValue(_DataColumnAttirbute.Att_Column, this.GetValue(_DataColumnAttirbute.Att_Column));
+                entity.SetValue(column.Att_Column, this.GetValue(column.Att_Column));
 
             }
         }
@@ -205,10 +205,10 @@ namespace BaseLibrary.CDataContext.Base
         {
             // Needs a public parameterless constructor; the new copy has its identity column left
             // at its default value.
-            Entity _r = Assembly.GetAssembly(this.GetType()).CreateInstance(this.GetType().FullName) as Entity;
-            _r.CopyFrom(this);
-            _r.DC = DC;
-            return _r;
+            Entity clone = Assembly.GetAssembly(this.GetType()).CreateInstance(this.GetType().FullName) as Entity;
+            clone.CopyFrom(this);
+            clone.DC = DC;
+            return clone;
         }
         #region Reload
         /// <summary>
@@ -218,16 +218,16 @@ namespace BaseLibrary.CDataContext.Base
         {
             if (DC != null && DC.ConnTest)
             {
-                DataTableViewBaseAttribute _atts = GetSchema();
+                DataTableViewBaseAttribute schema = GetSchema();
                 //查询主键
-                DataColumnAttirbute _ColumnAttribute = _atts.ListColumns.OfType<DataColumnAttirbute>().FirstOrDefault(c => c.IsPrimaryKey);
-                if (_ColumnAttribute == null)
+                DataColumnAttirbute keyColumn = schema.ListColumns.OfType<DataColumnAttirbute>().FirstOrDefault(c => c.IsPrimaryKey);
+                if (keyColumn == null)
                 {
-                    throw new Exception(_atts.Att_Name + "无主键,暂时不支持Reload");
+                    throw new Exception(schema.Att_Name + "无主键,暂时不支持Reload");
                 }
-                foreach (var row in DC.GetList($"select * from {_atts.Att_Name} where {_ColumnAttribute.Att_DataSourceColumnName}={{0}}", GetValue(_ColumnAttribute.Att_Column)).Take(1))
+                foreach (var row in DC.GetList($"select * from {schema.Att_Name} where {keyColumn.Att_DataSourceColumnName}={{0}}", GetValue(keyColumn.Att_Column)).Take(1))
                 {
-                    foreach (ColumnAttribute column in _atts.ListColumns)
+                    foreach (ColumnAttribute column in schema.ListColumns)
                     {
                         var cell = row.FirstOrDefault(c => c.Key.ToLower() == column.Att_DataSourceColumnName.ToLower());
                         if (cell.Key != null)
