@@ -87,10 +87,10 @@ namespace BaseLibrary.CDataContext
                         default:
                             {
                                 key = "@" + key;
-                                var pamater = r.CreateParameter();
-                                pamater.ParameterName = key;
-                                pamater.Value = param[trueIndexs[i]];
-                                r.Parameters.Add(pamater);
+                                var parameter = r.CreateParameter();
+                                parameter.ParameterName = key;
+                                parameter.Value = param[trueIndexs[i]];
+                                r.Parameters.Add(parameter);
                             }
                             break;
                     }
@@ -128,7 +128,6 @@ namespace BaseLibrary.CDataContext
             // Only this overload sets the timeout. int.MaxValue seconds means no practical limit.
             // The placeholder overload keeps the provider's default.
             cmd.CommandTimeout = int.MaxValue;
-            cmd.CommandText = sql;
             return cmd;
         }
     }

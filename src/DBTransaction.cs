@@ -140,10 +140,10 @@ namespace BaseLibrary.CDataContext
                         default:
                             {
                                 key = "@" + key;
-                                var pamater = r.CreateParameter();
-                                pamater.ParameterName = key;
-                                pamater.Value = param[trueIndexs[i]];
-                                r.Parameters.Add(pamater);
+                                var parameter = r.CreateParameter();
+                                parameter.ParameterName = key;
+                                parameter.Value = param[trueIndexs[i]];
+                                r.Parameters.Add(parameter);
                             }
                             break;
                     }
@@ -175,7 +175,6 @@ namespace BaseLibrary.CDataContext
             }
             // Only this overload removes the timeout limit.
             cmd.CommandTimeout = int.MaxValue;
-            cmd.CommandText = sql;
             return cmd;
         }
 
