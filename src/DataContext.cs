@@ -470,9 +470,9 @@ namespace BaseLibrary.CDataContext
 
                         }
                     }
-                    catch (System.Exception e11)
+                    catch (System.Exception ex)
                     {
-                        WriteLog(cmd.CommandText, e11.Message, MsgType.异常, true);
+                        WriteLog(cmd.CommandText, ex.Message, MsgType.异常, true);
 
                     }
 
@@ -486,7 +486,7 @@ namespace BaseLibrary.CDataContext
                             }
                             try
                             {
-                                PropertyInfo prserty = obj_type.GetProperty(param.Att_Name);
+                                PropertyInfo property = obj_type.GetProperty(param.Att_Name);
                                 object ob = (cmd.Parameters[dic_Param[param.Att_Name]] as IDataParameter).Value;
                                 ob = ValueFormat(ob);
 
@@ -518,7 +518,7 @@ namespace BaseLibrary.CDataContext
                                     default:
                                         break;
                                 }
-                                prserty.SetValue(module, ob);
+                                property.SetValue(module, ob);
 
                             }
                             catch (Exception ex)
@@ -530,9 +530,9 @@ namespace BaseLibrary.CDataContext
                             }
                         }
                     }
-                    catch (System.Exception e12)
+                    catch (System.Exception ex)
                     {
-                        WriteLog(cmd.CommandText, e12.Message, MsgType.异常, true);
+                        WriteLog(cmd.CommandText, ex.Message, MsgType.异常, true);
 
                     }
 
@@ -593,7 +593,7 @@ namespace BaseLibrary.CDataContext
         internal CAttribute.DataTableViewBaseAttribute GetSchema(Type table_type)
         {
             object ins = Assembly.GetAssembly(table_type).
-                   CreateInstance(table_type.FullName) as object;
+                   CreateInstance(table_type.FullName);
 
             (ins as Base.Entity).DC = this;
             MethodInfo method = table_type.GetMethod("GetSchema");
@@ -922,15 +922,15 @@ namespace BaseLibrary.CDataContext
                 }
                 #endregion
             }
-            var back1 = PagerSql(pageIndex, pageSize, sql, where, order, parm);
+            var page = PagerSql(pageIndex, pageSize, sql, where, order, parm);
 
-            foreach (var n in back1.Rows)
+            foreach (var n in page.Rows)
             {
                 back.Rows.Add(RowTo<T>(n));
             }
-            back.PageIndex = back1.PageIndex;
-            back.PageSize = back1.PageSize;
-            back.TotalCount = back1.TotalCount;
+            back.PageIndex = page.PageIndex;
+            back.PageSize = page.PageSize;
+            back.TotalCount = page.TotalCount;
             return back;
         }
 
@@ -1146,18 +1146,18 @@ namespace BaseLibrary.CDataContext
         {
             if (typeof(T).IsSubclassOf(typeof(Base.Entity)))
             {
-                var vs = _column_Values.Select(c => new { columnName = c.Key, columnValue = c.Value }).ToArray();
+                var cells = _column_Values.Select(c => new { columnName = c.Key, columnValue = c.Value }).ToArray();
                 T entity = (T)Assembly.GetAssembly(typeof(T)).CreateInstance(typeof(T).FullName);
-                var entitys = entity as Base.Entity;
-                entitys.DC = this;
+                var baseEntity = entity as Base.Entity;
+                baseEntity.DC = this;
                 /* 数据表每一列进行对象属性初始化（不区分大小写） */
-                foreach (ColumnAttribute col in entitys.GetSchema().ListColumns)
+                foreach (ColumnAttribute col in baseEntity.GetSchema().ListColumns)
                 {
                     try
                     {
 
-                        var vss = vs.FirstOrDefault(c => c.columnName.ToLower() == col.Att_DataSourceColumnName.ToLower());
-                        if (vss == null || vss.columnValue == null)
+                        var cell = cells.FirstOrDefault(c => c.columnName.ToLower() == col.Att_DataSourceColumnName.ToLower());
+                        if (cell == null || cell.columnValue == null)
                         {
                             continue;
                         }
@@ -1165,24 +1165,24 @@ namespace BaseLibrary.CDataContext
 
                         if (col.Att_DataType == System.Data.DbType.Boolean)
                         {
-                            if (vss.columnValue is bool == true)
+                            if (cell.columnValue is bool == true)
                             {
-                                entitys.SetValue(col.Att_Column, vss.columnValue);
+                                baseEntity.SetValue(col.Att_Column, cell.columnValue);
                                 continue;
 
                             }
-                            if (vss.columnValue.ToInt() == 1)
+                            if (cell.columnValue.ToInt() == 1)
                             {
-                                entitys.SetValue(col.Att_Column, true);
+                                baseEntity.SetValue(col.Att_Column, true);
                                 continue;
                             }
 
 
-                            entitys.SetValue(col.Att_Column, false);
+                            baseEntity.SetValue(col.Att_Column, false);
                             continue;
 
                         }
-                        entitys.SetValue(col.Att_Column, vss.columnValue);
+                        baseEntity.SetValue(col.Att_Column, cell.columnValue);
                     }
                     catch (Exception e)
                     {
@@ -1190,9 +1190,9 @@ namespace BaseLibrary.CDataContext
 
                     }
                 }
-                if (entitys is CEntity)
+                if (baseEntity is CEntity)
                 {
-                    (entitys as CEntity).SetChanged();
+                    (baseEntity as CEntity).SetChanged();
                 }
                 return entity;
             }
@@ -1271,22 +1271,15 @@ namespace BaseLibrary.CDataContext
                 {
                     throw new Exception("数据库连接失败");
                 }
-                try
+                using (DBTransaction trans = new DBTransaction(conn.Conn))
                 {
-                    using (DBTransaction trans = new DBTransaction(conn.Conn))
+                    foreach (var entity in table)
                     {
-                        foreach (var entity in table)
-                        {
-                            IDbCommand command = trans.CreateCommand();
+                        IDbCommand command = trans.CreateCommand();
 
-                            Save(entity, command);
-                        }
-                        trans.Commit();
+                        Save(entity, command);
                     }
-                }
-                catch (Exception)
-                {
-                    throw;
+                    trans.Commit();
                 }
             }
         }
@@ -1373,22 +1366,15 @@ namespace BaseLibrary.CDataContext
                 {
                     throw new Exception("数据库连接失败");
                 }
-                try
+                using (DBTransaction trans = new DBTransaction(conn.Conn))
                 {
-                    using (DBTransaction trans = new DBTransaction(conn.Conn))
+                    foreach (var entity in table)
                     {
-                        foreach (var entity in table)
-                        {
-                            IDbCommand command = trans.CreateCommand();
+                        IDbCommand command = trans.CreateCommand();
 
-                            Delete(entity, command);
-                        }
-                        trans.Commit();
+                        Delete(entity, command);
                     }
-                }
-                catch (Exception)
-                {
-                    throw;
+                    trans.Commit();
                 }
             }
         }
@@ -1508,10 +1494,10 @@ namespace BaseLibrary.CDataContext
                 }
 
                 DataSource_Version.DC = this;
-                var v1 = DataSource_Version.FirstOrDefault();
-                if (v1 == null)
+                var version = DataSource_Version.FirstOrDefault();
+                if (version == null)
                 {
-                    v1 = new DataSource_Version();
+                    version = new DataSource_Version();
                 }
 
                 int dbVersion = GetDBVersion(beforeCheckAllSchema);
@@ -1580,13 +1566,13 @@ namespace BaseLibrary.CDataContext
                         //执行当前版本
                         if (beforeCheckAllSchema)
                         {
-                            v1.VersionBefor = kv.Key;
+                            version.VersionBefor = kv.Key;
                         }
                         else
                         {
-                            v1.Version = kv.Key;
+                            version.Version = kv.Key;
                         }
-                        this.Save(v1);
+                        this.Save(version);
 
                     }
                 }
