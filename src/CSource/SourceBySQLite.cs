@@ -179,24 +179,23 @@ namespace BaseLibrary.CDataContext.CSource
                                 }
                                 sql_table = $"CREATE TABLE \"{table.Att_Name}\"({ string.Join(" , ", columns_creat.Select(c => c.Value).ToArray())});";
                                 trans.CreateRunCommandCreateCommand(sql_table);
-                                var ss = new List<string>();
-                                var ss1 = new List<string>();
-                                List<object> pkvalues = new List<object>();
+                                var insertColumns = new List<string>();
+                                var selectColumns = new List<string>();
+                                List<object> newColumnValues = new List<object>();
                                 foreach (var c in columns_Olds.Select(c => $"\"{c["name"]}\""))
                                 {
-                                    ss.Add(c);
-                                    ss1.Add(c);
+                                    insertColumns.Add(c);
+                                    selectColumns.Add(c);
                                 }
-                                var data1 = System.Reflection.Assembly.GetAssembly(table.Type).CreateInstance(table.Type.FullName) as CEntity;
                                 int index = 0;
                                 foreach (var c in columns_fined.Where(c => !(columns_Olds.Select(d => $"{d["name"]}".ToLower()).Contains(c.Att_DataSourceColumnName.ToLower()))))
                                 {
-                                    ss.Add($"\"{c.Att_DataSourceColumnName}\"");
-                                    ss1.Add("{" + index.ToString() + "}");
-                                    pkvalues.Add(data1.GetValue(c.Att_Column));
+                                    insertColumns.Add($"\"{c.Att_DataSourceColumnName}\"");
+                                    selectColumns.Add("{" + index.ToString() + "}");
+                                    newColumnValues.Add(data.GetValue(c.Att_Column));
                                     index++;
                                 }
-                                trans.CreateRunCommandCreateCommand($"insert into \"main\".\"{table.Att_Name}\"({string.Join(",", ss.ToArray())}) select {string.Join(",", ss1.ToArray())} from \"{tableNewName}\";", pkvalues.ToArray());
+                                trans.CreateRunCommandCreateCommand($"insert into \"main\".\"{table.Att_Name}\"({string.Join(",", insertColumns.ToArray())}) select {string.Join(",", selectColumns.ToArray())} from \"{tableNewName}\";", newColumnValues.ToArray());
                                 trans.Commit();
                             }
                             DC.RunSql($"UPDATE \"sqlite_sequence\" SET seq = 1 WHERE name = '{table.Att_Name}';");
