@@ -101,9 +101,9 @@ namespace BaseLibrary.CDataContext
         public static MySqlDbType ToMySqlType(this DbType dbType)
         {
             // The result is whatever MySqlConnector assigns for the DbType.
-            var oracleType = new MySqlParameter();
-            oracleType.DbType = dbType;
-            return oracleType.MySqlDbType;
+            var mySqlType = new MySqlParameter();
+            mySqlType.DbType = dbType;
+            return mySqlType.MySqlDbType;
         }
 
         /// <summary>
