@@ -119,7 +119,7 @@ namespace BaseLibrary.CDataContext.CSource
                         {
                             DC.RunSql(string.Format("ALTER TABLE {0} DROP PRIMARY KEY", scheme.Att_Name));
                         }
-                        catch (Exception ex) { DC.WriteLog(ex.Message, EAFLog.MsgType.error, true); }//删除主键
+                        catch (Exception ex) { DC.WriteLog(ex.Message, EAFLog.MsgType.Error, true); }//删除主键
                         reGet = true;
                     }
                 }
@@ -138,7 +138,7 @@ namespace BaseLibrary.CDataContext.CSource
                         {
                             DC.RunSql(string.Format("ALTER TABLE {0} ALTER {1} DROP DEFAULT", scheme.Att_Name, co_Source.ColumnName));
                         }
-                        catch (Exception ex) { DC.WriteLog(ex.Message, EAFLog.MsgType.error, true); }//删除默认值
+                        catch (Exception ex) { DC.WriteLog(ex.Message, EAFLog.MsgType.Error, true); }//删除默认值
                         reGet = true;
                     }
                 }
@@ -154,7 +154,7 @@ namespace BaseLibrary.CDataContext.CSource
                         {
                             DC.RunSql(string.Format("DROP INDEX {0} ON {1}", ix_Source.Indexes_Name, scheme.Att_Name));
                         }
-                        catch (Exception ex) { DC.WriteLog(ex.Message, EAFLog.MsgType.error, true); }//删除索引
+                        catch (Exception ex) { DC.WriteLog(ex.Message, EAFLog.MsgType.Error, true); }//删除索引
                         reGet = true;
                     }
                 }
@@ -253,7 +253,7 @@ namespace BaseLibrary.CDataContext.CSource
                     if (columns.Count(c => !string.IsNullOrWhiteSpace(c.PrimaryKeyName)) <= 0)
                     {
                         try { DC.RunSql(string.Format("ALTER TABLE {0}  ADD CONSTRAINT {1} PRIMARY KEY ({2})", scheme.Att_Name, column.Att_PrimaryKeyName, column.Att_DataSourceColumnName)); }
-                        catch (Exception ex) { DC.WriteLog(ex.Message, EAFLog.MsgType.error, true); }
+                        catch (Exception ex) { DC.WriteLog(ex.Message, EAFLog.MsgType.Error, true); }
                     }
                 }
                 //检查索引
@@ -267,7 +267,7 @@ namespace BaseLibrary.CDataContext.CSource
                         {
                             DC.RunSql(string.Format("alter table {0} add index {1} ({2})", scheme.Att_Name, ix.Att_IndexesName, ix.Att_DataSourceColumnName));
                         }
-                        catch (Exception ex) { DC.WriteLog(ex.Message, EAFLog.MsgType.error, true); }
+                        catch (Exception ex) { DC.WriteLog(ex.Message, EAFLog.MsgType.Error, true); }
                     }
                 }
                 foreach (DataColumnAttirbute df in scheme.ListColumns.Where(c => (c as DataColumnAttirbute).Att_DefaultValue_ByMySql != null && c.Att_IsInDataBase))
@@ -275,7 +275,7 @@ namespace BaseLibrary.CDataContext.CSource
                     if (columns.Count(c => c.ColumnName == df.Att_DataSourceColumnName && c.DefaultValue == df.Att_DefaultValue_ByMySql) == 0)
                     {
                         try { DC.RunSql(string.Format("ALTER TABLE {0} ALTER {3} SET DEFAULT {2}", scheme.Att_Name, df.Att_DFName, df.Att_DefaultValue_ByMySql, df.Att_DataSourceColumnName)); }
-                        catch (Exception ex) { DC.WriteLog(ex.Message, EAFLog.MsgType.error, true); }
+                        catch (Exception ex) { DC.WriteLog(ex.Message, EAFLog.MsgType.Error, true); }
                     }
                 }
             }
@@ -394,13 +394,13 @@ namespace BaseLibrary.CDataContext.CSource
                 if (columnIsIndentity != null)
                 {
                     command.CommandText += ";select @@identity";
-                    DC.WriteLog(command.CommandText, EAFLog.MsgType.log, DC.IsDebug);
+                    DC.WriteLog(command.CommandText, EAFLog.MsgType.INFO, DC.IsDebug);
                     object value = command.ExecuteScalar();
                     model.SetValue(columnIsIndentity.Att_Column, value);
                 }
                 else
                 {
-                    DC.WriteLog(command.CommandText, EAFLog.MsgType.log, DC.IsDebug);
+                    DC.WriteLog(command.CommandText, EAFLog.MsgType.INFO, DC.IsDebug);
                     command.ExecuteNonQuery(); ;
                 }
                 // The entity is marked unchanged only when the command succeeded; on failure the
@@ -409,7 +409,7 @@ namespace BaseLibrary.CDataContext.CSource
             }
             catch (Exception ex)
             {
-                DC.WriteLog(command.CommandText, ex.Message, EAFLog.MsgType.error, true);
+                DC.WriteLog(command.CommandText, ex.Message, EAFLog.MsgType.Error, true);
                 throw;
             }
         }
@@ -484,13 +484,13 @@ namespace BaseLibrary.CDataContext.CSource
             command.CommandText = string.Format(@"update {0} set {1} where {2}", tableScheme.Att_Name, string.Join(" , ", updateValues.ToArray()), string.Join(" and ", wheres.ToArray()));
             try
             {
-                DC.WriteLog(command.CommandText, EAFLog.MsgType.log, DC.IsDebug);
+                DC.WriteLog(command.CommandText, EAFLog.MsgType.INFO, DC.IsDebug);
                 command.ExecuteNonQuery();
                 model.SetStatu();
             }
             catch (Exception ex)
             {
-                DC.WriteLog(command.CommandText, ex.Message, EAFLog.MsgType.error, true);
+                DC.WriteLog(command.CommandText, ex.Message, EAFLog.MsgType.Error, true);
                 throw;
             }
         }
@@ -576,13 +576,13 @@ namespace BaseLibrary.CDataContext.CSource
             }
             try
             {
-                DC.WriteLog(command.CommandText, EAFLog.MsgType.log, DC.IsDebug);
+                DC.WriteLog(command.CommandText, EAFLog.MsgType.INFO, DC.IsDebug);
                 command.ExecuteNonQuery();
                 model.SetStatu(EEntityStatus.Deleted);
             }
             catch (Exception ex)
             {
-                DC.WriteLog(command.CommandText, ex.Message, EAFLog.MsgType.error, true);
+                DC.WriteLog(command.CommandText, ex.Message, EAFLog.MsgType.Error, true);
                 throw;
             }
         }

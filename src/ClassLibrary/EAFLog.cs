@@ -9,9 +9,7 @@ namespace BaseLibrary.ClassLibrary.EAFLog
         调试信息,
         异常,
         INFO,
-        Error,
-        log = INFO,
-        error = Error
+        Error
     }
 
     /// <summary>
