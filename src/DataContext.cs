@@ -123,7 +123,7 @@ namespace BaseLibrary.CDataContext
                             p.DataType = (dc as DataColumnAttirbute).ToDataType(connConfig.DbType, c.PropertyType);
                             _isDataColumnAttribute = true;
                         }
-                        //再判定是否有sqlsugaer属性
+                        //再判定是否有SqlSugar属性
                         foreach (SugarColumn dd in datttrs.Where(dd => !(dd is DataColumnAttirbute) && dd is SugarColumn))
                         {
                             DataColumnAttirbute conf = new DataColumnAttirbute();

@@ -64,7 +64,7 @@ namespace BaseLibrary.CDataContext.Base
             DC = dc;
         }
         /// <summary>
-        /// SQLSugr操作对象
+        /// SqlSugar操作对象
         /// </summary>
         public SqlSugar.ISugarQueryable<T> Query
         {
