@@ -9,7 +9,7 @@ namespace BaseLibrary.CDataContext.Tests
     public class ConnectionTests
     {
         [Fact]
-        public void Job01_ConnBuildsAndParsesEachEnginesString()
+        public void ConnBuildsAndParsesEachEnginesString()
         {
             var mysql = new Conn { Provider_Str = "MySql", DataSource = "db1", DataName = "shop", LoginName = "u", LoginPass = "p" };
             Assert.Equal("Data Source=db1;Database=shop;User ID=u;Password=p;CharSet=utf8", mysql.Connection);
@@ -50,7 +50,7 @@ namespace BaseLibrary.CDataContext.Tests
         }
 
         [Fact]
-        public void Job01_ConfigConnSectionIsReadFromAConfigFile()
+        public void ConfigConnSectionIsReadFromAConfigFile()
         {
             string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".config");
             File.WriteAllText(file, @"<?xml version=""1.0""?>

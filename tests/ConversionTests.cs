@@ -22,7 +22,7 @@ namespace BaseLibrary.CDataContext.Tests
         private static readonly List<Item> items = new List<Item> { new Item { Id = 1, Name = "a", Seen = new DateTime(2020, 1, 2) }, new Item { Id = 2, Name = "b" } };
 
         [Fact]
-        public void Job16_ListsAndDataTablesConvertBothWays()
+        public void ListsAndDataTablesConvertBothWays()
         {
             DataTable typed = items.ToDataTable();
             Assert.Equal(typeof(DateTime), typed.Columns["Seen"].DataType);
@@ -51,7 +51,7 @@ namespace BaseLibrary.CDataContext.Tests
         }
 
         [Fact]
-        public void Job17_TypesConvertForEachEngine()
+        public void TypesConvertForEachEngine()
         {
             Assert.Equal(new[] { DbType.Int32, DbType.Int32, DbType.Int32, DbType.Binary, DbType.String }, new[] { typeof(int), typeof(int?), typeof(DayOfWeek), typeof(byte[]), typeof(string) }.Select(t => t.ToDBType()));
             Assert.Equal(SqlDbType.Int, DbType.UInt16.ToSqlDBType());

@@ -14,7 +14,7 @@ using Xunit;
 namespace BaseLibrary.CDataContext.Tests
 {
     /// <summary>
-    /// One test a job, run on each engine that offers it: each engine's class gives the connection
+    /// One test a feature, run on each engine that offers it: each engine's class gives the connection
     /// and its own SQL, and cleans up what the test made.
     /// </summary>
     public abstract class EngineTests : IDisposable
@@ -67,7 +67,7 @@ namespace BaseLibrary.CDataContext.Tests
         }
 
         [Fact]
-        public void Job02_ContextOpensPooledConnections()
+        public void ContextOpensPooledConnections()
         {
             using (var dc = new DataContext(new ConnectionConfig { DbType = Provider, ConnectionString = ConnectionString }))
             {
@@ -90,7 +90,7 @@ namespace BaseLibrary.CDataContext.Tests
         }
 
         [Fact]
-        public void Job04_CheckTableCreatesSeedsAndAltersTables()
+        public void CheckTableCreatesSeedsAndAltersTables()
         {
             DC.CheckTable(new Gadget());
             Assert.Equal("starter", DC.GetList<Gadget>("select * from Gadget").Single().Label);
@@ -108,7 +108,7 @@ namespace BaseLibrary.CDataContext.Tests
         }
 
         [Fact]
-        public void Job03_LocalSetFileRenamesTableAndColumn()
+        public void LocalSetFileRenamesTableAndColumn()
         {
             string dir = Path.Combine(Path.GetTempPath(), "backend-local-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
@@ -125,7 +125,7 @@ namespace BaseLibrary.CDataContext.Tests
         }
 
         [Fact]
-        public void Job05_ViewIsCreatedAndRead()
+        public void ViewIsCreatedAndRead()
         {
             AddPeople();
             DC.CheckView(new Adult());
@@ -137,7 +137,7 @@ namespace BaseLibrary.CDataContext.Tests
         }
 
         [Fact]
-        public void Job07_VersionStepsRunOnceAndAreRecorded()
+        public void VersionStepsRunOnceAndAreRecorded()
         {
             AddPeople();
             int actions = 0;
@@ -155,7 +155,7 @@ namespace BaseLibrary.CDataContext.Tests
         }
 
         [Fact]
-        public void Job08_SaveInsertsUpdatesAndDeletes()
+        public void SaveInsertsUpdatesAndDeletes()
         {
             Person[] people = AddPeople();
             Assert.All(people, p => Assert.True(p.Id > 0 && !p.IsChange()));
@@ -176,7 +176,7 @@ namespace BaseLibrary.CDataContext.Tests
         }
 
         [Fact]
-        public void Job08_TableSavesItsRowsAndIsEmptied()
+        public void TableSavesItsRowsAndIsEmptied()
         {
             AddPeople();
             List<Person> rows = DC.Person.ToTable();
@@ -205,7 +205,7 @@ namespace BaseLibrary.CDataContext.Tests
         }
 
         [Fact]
-        public void Job09_RawSqlTakesPlaceholdersAsParameters()
+        public void RawSqlTakesPlaceholdersAsParameters()
         {
             AddPeople();
             Assert.Equal(1, DC.RunSql("update Person set Age = {0} where Name = {1}", 40, "Bob"));
@@ -223,7 +223,7 @@ namespace BaseLibrary.CDataContext.Tests
         }
 
         [Fact]
-        public void Job10_QueryBuilderFiltersSortsAndAggregates()
+        public void QueryBuilderFiltersSortsAndAggregates()
         {
             AddPeople();
             Assert.Equal(new[] { "Dora", "Ann", "Cid" }, DC.Person.Where(c => c.Age > 18).OrderByDescending(c => c.Age).ToArray().Select(c => c.Name));
@@ -252,7 +252,7 @@ namespace BaseLibrary.CDataContext.Tests
         }
 
         [Fact]
-        public void Job12_PagesComeBackWithTheirTotals()
+        public void PagesComeBackWithTheirTotals()
         {
             AddPeople();
             var byType = DC.Pager<Person>(2, 3, "Age > 10", "Name");
@@ -270,7 +270,7 @@ namespace BaseLibrary.CDataContext.Tests
         }
 
         [Fact]
-        public void Job13_CatalogueDescribesTablesColumnsAndTriggers()
+        public void CatalogueDescribesTablesColumnsAndTriggers()
         {
             foreach (string sql in TriggerSql)
             {
@@ -291,7 +291,7 @@ namespace BaseLibrary.CDataContext.Tests
         }
 
         [Fact]
-        public void Job14_ClassFilesAreWrittenFromTheDatabase()
+        public void ClassFilesAreWrittenFromTheDatabase()
         {
             string dir = Path.Combine(Path.GetTempPath(), "backend-classes-" + Guid.NewGuid().ToString("N"));
             if (ListsViews)

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace BaseLibrary.CDataContext.Tests
 {
-    /// <summary>The MySQL engine's jobs against the MariaDB server that test.sh starts.</summary>
+    /// <summary>The MySQL engine's features against the MariaDB server that test.sh starts.</summary>
     public class MariaDbTests : ServerTests
     {
         protected override DbType Provider => DbType.MySql;
@@ -52,7 +52,7 @@ namespace BaseLibrary.CDataContext.Tests
         }
 
         [Fact]
-        public void Job06_ProcedureIsCreatedAndCalledWithOutputParameters()
+        public void ProcedureIsCreatedAndCalledWithOutputParameters()
         {
             var module = new AddNumbers { A = 2, B = 5 };
             DC.CheckModule(module);

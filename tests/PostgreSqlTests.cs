@@ -8,7 +8,7 @@ using Xunit;
 
 namespace BaseLibrary.CDataContext.Tests
 {
-    /// <summary>The PostgreSQL engine's jobs against the server that test.sh starts.</summary>
+    /// <summary>The PostgreSQL engine's features against the server that test.sh starts.</summary>
     public class PostgreSqlTests : ServerTests
     {
         protected override DbType Provider => DbType.PostgreSQL;

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace BaseLibrary.CDataContext.Tests
 {
-    /// <summary>The jobs on a SQLite file in the temp folder, and the rules they rest on.</summary>
+    /// <summary>The features on a SQLite file in the temp folder, and the rules they rest on.</summary>
     public class SqliteTests : EngineTests
     {
         private string file;
@@ -22,7 +22,7 @@ namespace BaseLibrary.CDataContext.Tests
         protected override string IntegerType => "Integer";
 
         [Fact]
-        public void Job03_SchemaComesFromPropertiesAttributesAndViews()
+        public void SchemaComesFromPropertiesAttributesAndViews()
         {
             var schema = (DataTableattirbute)new Person().GetSchema();
             Assert.Equal("Person", schema.Att_Name);
@@ -169,7 +169,7 @@ namespace BaseLibrary.CDataContext.Tests
         }
 
         [Fact]
-        public void Job11_TableCachesRowsAndRefreshes()
+        public void TableCachesRowsAndRefreshes()
         {
             AddPeople();
             var table = DC.Person;
@@ -202,7 +202,7 @@ namespace BaseLibrary.CDataContext.Tests
         }
 
         [Fact]
-        public void Job15_BackupAndRevert()
+        public void BackupAndRevert()
         {
             AddPeople();
             string backup = Settings.NewSqliteFile();
