@@ -477,20 +477,20 @@ namespace BaseLibrary.CDataContext
             var list_columns = this.GetSchema().ListColumns.Where(c => c.Att_IsInDataBase).ToList();
             foreach (var c in list_columns)
             {
-                var v = this.GetValue(c.Att_Column);
-                var v_2 = this.GetDefaultValue(c.Att_Column);
+                var value = this.GetValue(c.Att_Column);
+                var baseValue = this.GetDefaultValue(c.Att_Column);
                 if (this._entityStatu == EEntityStatus.ChangedAllColumn)
                 {
                     columns.Add(c.Att_Column);
                 }
-                else if (v is Array)
+                else if (value is Array)
                 {
-                    if (!ClassLibrary.Array_Extend.IsEquals(v as Array, v_2 as Array))
+                    if (!ClassLibrary.Array_Extend.IsEquals(value as Array, baseValue as Array))
                     {
                         columns.Add(c.Att_Column);
                     }
                 }
-                else if (!object.Equals(this.GetValue(c.Att_Column), this.GetDefaultValue(c.Att_Column)))
+                else if (!object.Equals(value, baseValue))
                 {
                     columns.Add(c.Att_Column);
                 }
