@@ -110,10 +110,10 @@ namespace BaseLibrary.CDataContext
                         {
                             return;
                         }
-                        object[] datttrs = c.GetCustomAttributes(true /*包含继承的attr*/);
+                        object[] attrs = c.GetCustomAttributes(true /*包含继承的attr*/);
                         //如果有自定义属性则采用自定义属性
                         bool _isDataColumnAttribute = false;
-                        foreach (var dc in datttrs.Where(dc => dc is DataColumnAttirbute))
+                        foreach (var dc in attrs.Where(dc => dc is DataColumnAttirbute))
                         {
                             if (!string.IsNullOrWhiteSpace(p.DataType))
                             {
@@ -124,7 +124,7 @@ namespace BaseLibrary.CDataContext
                             _isDataColumnAttribute = true;
                         }
                         //再判定是否有SqlSugar属性
-                        foreach (SugarColumn dd in datttrs.Where(dd => !(dd is DataColumnAttirbute) && dd is SugarColumn))
+                        foreach (SugarColumn dd in attrs.Where(dd => !(dd is DataColumnAttirbute) && dd is SugarColumn))
                         {
                             DataColumnAttirbute conf = new DataColumnAttirbute();
                             CPublic.Copy(dd, conf);
